@@ -1,0 +1,7 @@
+namespace GooglePlayGames.BasicApi
+{
+    /// <summary>
+    /// A buffer encrypter.
+    /// </summary>
+    public delegate byte[] BufferEncrypter(bool encrypt, byte[] data);
+}

@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/**
+ * This bullet uses an animation node for its bullet design.
+ */
+public abstract class MovieBullet : Bullet
+{
+	public FNode movie;
+	
+	public MovieBullet (FNode movie, float damage) : base (damage)
+	{
+		this.movie = movie;
+		AddChild (movie);
+	}
+
+	/// <summary>
+	/// The earlier movie is not removed here, and this returns the bullet for chaining.
+	/// </summary>
+	public virtual Bullet SetAnimation (Movie movie)
+	{
+		this.movie = movie;
+		AddChild (movie);
+		return this;
+	}
+}
