@@ -27,7 +27,7 @@ public abstract class Boss : Character {
 			case LevelModel.BossType.bear   : return new BearBoss();
 			case LevelModel.BossType.buffalo: return new BuffaloBoss();
 			case LevelModel.BossType.eagle  : return new EagleBoss();
-			case LevelModel.BossType.none   : return null;
+			case LevelModel.BossType.nil   : return null;
 			default							: throw new FutileException("INVALID BOSS TYPE");
 		}
 	}

@@ -106,7 +106,7 @@ public class ChallengeModel : BaseModel<ChallengeModel> {
     /// Deactivates a challenge
     /// null challengeName will clear all
     /// </summary>
-    public static bool DeactivateChallenge(string challengeName)
+    public static bool DeactivateChallenge(string challengeName = null)
     {
         // Null clears all without looking up any name.
         if (challengeName == null)

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Wave;
+using static Wave;
 
 [System.Serializable]
 public class DTDAchievement_Early : DAAchievementWithCount

@@ -45,7 +45,7 @@ public class DtDConfig
     {
         get
         {
-            if (Player.HasPremiumPack || Player.HasAdsHiddenByUncleRyan)
+            if (Player.HasPremiumPack || Player.HasAdsHiddenByUncleQuavivo)
             {
                 return false;
             }

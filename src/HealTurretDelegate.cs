@@ -5,4 +5,3 @@ public delegate bool HealTurret(int healing, Vector2 position);
 /// doDeduct defaults to true, so callers that omit it pass true.
 /// </summary>
 public delegate bool MoneyOrderRequest(int amount, bool doDeduct = true);
-public delegate void PopupRequest(Popup popup);

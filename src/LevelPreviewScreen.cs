@@ -748,7 +748,7 @@ public class LevelPreviewScreen : GameScreen
 		{
 			toggles["booster1"].state = "noBoost";
 		}
-		else if(BoostModel.slots[0].quality == BoostModel.quality.SILVER)
+		else if(BoostModel.slots[0].quality == BoostModel.Quality.silver)
 		{
 			toggles["booster1"].state = "silverBoost";
 			images.Add("booster_icon_1",new FSprite(BoostModel.slots[0].DisplayName));
@@ -769,7 +769,7 @@ public class LevelPreviewScreen : GameScreen
 		{
 			toggles["booster2"].state = "noBoost";
 		}
-		else if(BoostModel.slots[1].quality == BoostModel.quality.SILVER)
+		else if(BoostModel.slots[1].quality == BoostModel.Quality.silver)
 		{
 			toggles["booster2"].state = "silverBoost";
 			images.Add("booster_icon_2",new FSprite(BoostModel.slots[1].DisplayName));
@@ -790,7 +790,7 @@ public class LevelPreviewScreen : GameScreen
 		{
 			toggles["booster3"].state = "noBoost";
 		}
-		else if(BoostModel.slots[2].quality == BoostModel.quality.SILVER)
+		else if(BoostModel.slots[2].quality == BoostModel.Quality.silver)
 		{
 			toggles["booster3"].state = "silverBoost";
 			images.Add("booster_icon_3",new FSprite(BoostModel.slots[2].DisplayName));

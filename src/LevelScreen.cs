@@ -591,7 +591,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 			screen.containers["boss_health"].isVisible = false;
 		} else {
 			if (wave.IsFinished ()) {
-				if (bossDelayCounter == 0 && model.bossType != LevelModel.BossType.none) {
+				if (bossDelayCounter == 0 && model.bossType != LevelModel.BossType.nil) {
 					if (model.bossType == LevelModel.BossType.bear) {
 						DamMusic.StopMusic ();
 						DamMusic.PlayMusic ("Forest_BOSS");
@@ -611,7 +611,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 						if (!boss.IsAlive ()) {
 							// kill off any creeps on the screen
 							foreach (Bullet b in bullets) {
-								if (b.team != Bullet.SideTeam.PLAYER)
+								if (b.team != 0)
 									b.DestroyBullet (false);
 							}
 							ProcessBullets (deltaTime);
@@ -635,7 +635,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 							screen.setText ("boss_name", boss.Name);
 							FINAL_COOLDOWN += 1f;
 							
-							boss.health.UseCustomHealthBar(screen.images["boss_health_fg"], screen.images["boss_health_bkg"], hideSegments: false);
+							boss.health.UseCustomHealthBar(screen.images["boss_health_fg"], screen.images["boss_health_bkg"]);
 
 							AddChild (boss);
 							boss.MoveToBack ();
@@ -648,7 +648,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 							}
 							// destroy any creeps
 							foreach (Bullet b in bullets) {
-								if (b.team != Bullet.SideTeam.PLAYER)
+								if (b.team != 0)
 									b.DestroyBullet (false);
 							}
 							ProcessBullets (deltaTime);
@@ -1138,6 +1138,6 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 	}
 
 	public bool CheckMoney (int cost) {
-		return this.dam.MoneyOrder (cost, testOnly: false);
+		return this.dam.MoneyOrder (cost, doDeduct: true);
 	}
 }

@@ -56,7 +56,7 @@ public class MoviePreviewer : MonoBehaviour
 	private void initUI() {
 		movieSelected += MovieSelected;
 
-        this.AddUnityUI();
+        gameObject.AddUnityUI();
 		
 		UITextField collectionTF = new UITextField(new Rect(25, 300, 100, 20), "Collection here");
 		UITextField clipTF = 	   new UITextField(new Rect(135, 300, 100, 20), "Clip here");

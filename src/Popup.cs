@@ -314,7 +314,7 @@ public abstract class Popup : FContainer
 			yield return new WaitForSeconds(2.5f);
 			
 			try{
-				TutorialManager.Show("wavestart", LevelScreen.currentLevelScreen.wave.waveMaker.backdrop.buttons["next_wave_bkg"], TutorialOverlay.Direction.Up);
+				TutorialManager.Show("wavestart", new object[]{ LevelScreen.currentLevelScreen.wave.waveMaker.backdrop.buttons["next_wave_bkg"] }, TutorialOverlay.Direction.Up);
 			} catch {
 				Debug.Log("TUTORIAL CRASHED -- PROBABLY NOT ON LEVEL SCREEN ANY MORE AND TOO LAZY TO FIX IT PROPERLY");
 			}
@@ -1127,6 +1127,17 @@ public abstract class Popup : FContainer
 	
 	public bool IsAlive(){
 		return alive;
+	}
+
+	/// <summary>
+	/// Drops the popupRequestEvent handlers of level screens other than the current one, which
+	/// each LevelScreen adds when it is built and none takes off.
+	/// </summary>
+	public void PurgeDelegates(){
+		if(popupRequestEvent == null) { return; }
+		foreach(System.Delegate handler in popupRequestEvent.GetInvocationList()){
+			if(handler.Target != LevelScreen.currentLevelScreen) { popupRequestEvent -= (PopupRequest)handler; }
+		}
 	}
 	
 	public interface PopupCallback{

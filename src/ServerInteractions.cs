@@ -158,7 +158,7 @@ public class ServerInteractions
 				PlaygroundSDK.ShowNativeNotification("Woohoo!", "Enjoy premium!");
 				break;
 			case "ads":
-				Player.HasAdsHiddenByValvaTia = true;
+				Player.HasAdsHiddenByUncleQuavivo = true;
 				PlaygroundSDK.ShowNativeNotification("Woohoo!", "No ads!");
 				break;
 			default:
@@ -203,7 +203,7 @@ public class ServerInteractions
 				Player.PurchasePremiumPack(50);
 				break;
 			case "ads":
-				Player.HasAdsHiddenByValvaTia = true;
+				Player.HasAdsHiddenByUncleQuavivo = true;
 				break;
 			case "message":
 				PlaygroundSDK.ShowNativeNotification("Woohoo!", dict[key].ToString());

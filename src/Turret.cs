@@ -3,7 +3,6 @@ using UnityEngine;
 using Playspan.Analytics;
 using System.Collections.Generic;
 
-public delegate bool MoneyOrderRequest(int cost, bool confirm);
 
 /// <summary>
 /// One slot on the tread: either an empty buy button or a gun, plus its own health for hits taken
