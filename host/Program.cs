@@ -128,14 +128,14 @@ public static class Program
 	}
 
 	// Stage points have their origin at the screen centre; a point is displayScale pixels.
-	static Vector2 StageToPixel(float x, float y)
+	public static Vector2 StageToPixel(float x, float y)
 	{
 		float scale = Futile.displayScale;
 		return new Vector2(Screen.width / 2f + x * scale, Screen.height / 2f + y * scale);
 	}
 
 	// A Futile node whose data is the name (FStageText, stubs/Futile), else a GUI control with that text.
-	static bool FindPixel(string name, out Vector2 pixel)
+	public static bool FindPixel(string name, out Vector2 pixel)
 	{
 		Vector2 stage;
 		if (FStageText.Find(name, out stage)) {

@@ -37,7 +37,7 @@ public static class Scenes
 			a.levelAchievements = One(Keyed(new DTDAchievement_PlayedToLevel(), "Forest Explorer", 3, "forest"));
 			a.kritterAchievements = One(Keyed(new DTDAchievement_KritterKiller(), "Kritter Killer", 100, "bear"));
 			a.playerLevelUpAchievements = One(Counted(new DTDAchievement_PlayerLevelUp(), "Level Up", 5));
-			a.starAchievements = One(Keyed(new DTDAchievement_StarCount(), "Star Collector", 30, "forest"));
+			a.starAchievements = One(Keyed(new DTDAchievement_StarCount(), "Star Collector", 3, "forest_1"));
 			a.difficultyAchievements = One(Counted(new DTDAchievement_Difficulty(), "Hard Going", 1));
 			a.boostAchievements = One(Keyed(new DTDAchievement_Boost(), "Pinecone Smash", 5, "pinecone"));
 			a.turretAchievements = One(Counted(new DTDAchievement_UpgradeTurret { upgradeLevel = 3 }, "Upgraded", 1));

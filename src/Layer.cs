@@ -43,7 +43,8 @@ public class Layer : FContainer {
 
 	/// <summary>
 	/// A symbol names a movie of the same library (nested), a symbol of the library (its
-	/// image), or else an atlas element directly.
+	/// image), or else an atlas element directly. A nested movie takes the extra-layer
+	/// multiplier once, through this layer's scale.
 	/// </summary>
 	FNode CreateNode(string symbol) {
 		if (symbol == Keyframe.NO_REF_DEFAULT_STRING) {
@@ -51,8 +52,7 @@ public class Layer : FContainer {
 		}
 		LibraryDefinition library = movie.library;
 		if (library.movies.ContainsKey(symbol)) {
-			return new Movie(library.movies[symbol], library.frameRate, library, movie.sizeMultiplier,
-								movie.extraLayerMultiplier);
+			return new Movie(library.movies[symbol], library.frameRate, library, movie.sizeMultiplier, 1f);
 		}
 		SymbolDefinition symbol_definition;
 		if (library.symbols.TryGetValue(symbol, out symbol_definition)) {

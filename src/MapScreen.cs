@@ -152,7 +152,7 @@ public class MapScreen : GameScreen, FMultiTouchableInterface {
 		PlayerPrefs.SetInt(Player.instance.ChallengeAlertKey(), 1);
 		GenericPopup popup = GenericPopup.CreateGenericPopup(GenericPopup.Type.Alert)
 			.SetHeader("Daily Challenge!")
-			.SetMessage("A new challenge every day.", "Beat it to earn", challenge.GemReward + " bonus gems!")
+			.SetMessage("A new challenge every day.", "Beat it for bonus gems!")
 			.ConfineTouchToPopup();
 		popup.AddModal();
 		popup.okayButton.SignalRelease += delegate(FButton okay) {
@@ -206,15 +206,14 @@ public class MapScreen : GameScreen, FMultiTouchableInterface {
 
 	public void HandleMultiTouch(FTouch[] touches) {
 		FTouch touch = touches[0];
-		if (!scroller.isEnabled) return;
 		switch (touch.phase) {
 			case TouchPhase.Began:
 				wasDragging = false;
 				touchDownY = touch.position.y;
 				break;
 			case TouchPhase.Moved:
-				// A drag starts once the touch has moved 10 points.
-				if (!wasDragging && Mathf.Abs(touch.position.y - touchDownY) > 10) {
+				// A drag starts once the touch has moved 10 points, while the scroller is on.
+				if (!wasDragging && scroller.isEnabled && Mathf.Abs(touch.position.y - touchDownY) > 10) {
 					wasDragging = true;
 					scroller.BeginDrag(touch.position.y);
 				}

@@ -61,7 +61,7 @@ public class MetaContainer : FContainer {
 		}
 		_rootWidth = GetFloat(root, "w", 0);
 		_rootHeight = GetFloat(root, "h", 0);
-		Build(this, root["c"] as List<object>, Vector2.zero, 1);
+		Build(this, GetList(root, "c"), Vector2.zero, 1);
 	}
 
 	private void Build(FContainer parent, List<object> nodes, Vector2 origin, float originScale)
@@ -122,7 +122,7 @@ public class MetaContainer : FContainer {
 			}
 			parent.AddChild(made);
 			if( kind == "box" ) {
-				Build((FContainer)made, node.ContainsKey("c") ? node["c"] as List<object> : null, position, originScale * scale);
+				Build((FContainer)made, GetList(node, "c"), position, originScale * scale);
 			}
 		}
 	}
@@ -146,6 +146,13 @@ public class MetaContainer : FContainer {
 		object value;
 		if( !node.TryGetValue(key, out value) || value == null ) { return defaultValue; }
 		return Convert.ToSingle(value);
+	}
+
+	private static List<object> GetList(Dictionary<string, object> node, string key)
+	{
+		object value;
+		node.TryGetValue(key, out value);
+		return value as List<object>;
 	}
 
 	private static string GetString(Dictionary<string, object> node, string key, string defaultValue)

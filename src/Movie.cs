@@ -114,7 +114,7 @@ public class Movie : FContainer {
 	/// <summary>
 	/// Nested movies shown by this movie's layers.
 	/// </summary>
-	public IEnumerable<Movie> nestedMovies {
+	IEnumerable<Movie> nestedMovies {
 		get {
 			foreach (Layer layer in layers) {
 				foreach (Movie nested in layer.movies) {
@@ -353,7 +353,7 @@ public class Movie : FContainer {
 		}
 	}
 
-	public void applyFrame() {
+	void applyFrame() {
 		foreach (Layer layer in layers) {
 			layer.ApplyFrame(_frame);
 		}

@@ -149,7 +149,7 @@ public class TutorialOverlay : GameScreen, FMultiTouchableInterface {
 				// target rects. For example, y = 10 goes to -10.5, then 11.03. A y near zero is
 				// first set to 1 so that the product can grow.
 				while (!IntersectsOne(images["tutorial"].localRect.CloneAndOffset(images["tutorial"].x, images["tutorial"].y), noblock)) {
-					if (originalY < 1f && originalY > -1f)
+					if (images["tutorial"].y < 1f && images["tutorial"].y > -1f)
 						images["tutorial"].y = 1f;
 					images["tutorial"].y *= -1.05f;
 				}

@@ -128,6 +128,9 @@ namespace Tests
 			PlayerLoop.paced = true;
 			try {
 				guide.playOnce("in", true);
+				PlayerLoop.RunFrame();
+				Assert.Contains(guide, AnimationManager.activeGuideMovies);
+				Assert.DoesNotContain(guide, AnimationManager.activeMovies);
 				// "in" is 15 frames at 30 a second; a second of wall clock is ample.
 				PlayerLoop.Wait(1f);
 			} finally {
