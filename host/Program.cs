@@ -50,13 +50,15 @@ public static class Program
 		while (!lines.IsCompleted) {
 			string line;
 			if (lines.TryTake(out line)) {
-				if (!Command(line.Trim())) return 0;
+				if (!Command(line.Trim())) break;
 			} else if (suspended) {
 				Thread.Sleep(15);
 			} else {
 				PlayerLoop.RunFrame();
 			}
 		}
+		// Unity writes PlayerPrefs when the application quits.
+		PlayerPrefs.Save();
 		return 0;
 	}
 
@@ -82,6 +84,7 @@ public static class Program
 			case "screen":
 				Console.Write(FStageText.Describe());
 				Console.Write(GUI.Describe());
+				if (Scenes.music != null) Console.WriteLine("music: " + (Scenes.music.audio.isPlaying ? Scenes.music.audio.clip.name : "none"));
 				return true;
 			case "tap":
 				Vector2 pixel;

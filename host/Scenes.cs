@@ -5,6 +5,9 @@ using UnityEngine;
 
 public static class Scenes
 {
+	// The game's music player (scene 1), so the host can show what plays.
+	public static DamMusic music;
+
 	// Scene 0 is the loader, whose Start asks for scene 1, the game. Inspector values are set here, before Awake.
 	public static void Build(int index)
 	{
@@ -14,7 +17,7 @@ public static class Scenes
 			OBBLoaderScreen loader = new GameObject("OBBLoaderScreen").AddComponent<OBBLoaderScreen>();
 			loader.neighbors = new GameObject[] { camera };
 		} else if (index == 1) {
-			DamMusic music = new GameObject("DamMusic").AddComponent<DamMusic>();
+			music = new GameObject("DamMusic").AddComponent<DamMusic>();
 			music.forest = new AudioClip("Forest", 120f);
 			music.forestBoss = new AudioClip("Forest_BOSS", 120f);
 			music.plains = new AudioClip("Plains", 120f);
@@ -35,13 +38,15 @@ public static class Scenes
 
 			DTDAchievementManager a = new GameObject("DTDAchievementManager").AddComponent<DTDAchievementManager>();
 			a.levelAchievements = One(Keyed(new DTDAchievement_PlayedToLevel(), "Forest Explorer", 3, "forest"));
-			a.kritterAchievements = One(Keyed(new DTDAchievement_KritterKiller(), "Kritter Killer", 100, "bear"));
+			a.kritterAchievements = One(Keyed(new DTDAchievement_KritterKiller(), "Kritter Killer", 100, "mouse", "bear"));
 			a.playerLevelUpAchievements = One(Counted(new DTDAchievement_PlayerLevelUp(), "Level Up", 5));
 			a.starAchievements = One(Keyed(new DTDAchievement_StarCount(), "Star Collector", 3, "forest_1"));
-			a.difficultyAchievements = One(Counted(new DTDAchievement_Difficulty(), "Hard Going", 1));
+			// A heroic win (difficulty 2) completes it; it reports a percentage.
+			a.difficultyAchievements = One(Counted(new DTDAchievement_Difficulty(), "Hard Going", 2));
+			a.difficultyAchievements[0].isIncremented = false;
 			a.boostAchievements = One(Keyed(new DTDAchievement_Boost(), "Pinecone Smash", 5, "pinecone"));
 			a.turretAchievements = One(Counted(new DTDAchievement_UpgradeTurret { upgradeLevel = 3 }, "Upgraded", 1));
-			a.dailyChallengeAchievements = One(Keyed(new DTDAchievement_DailyChallenge(), "Daily Challenger", 7));
+			a.dailyChallengeAchievements = One(Keyed(new DTDAchievement_DailyChallenge(), "Daily Challenger", 2));
 			a.earlyAchievement = Counted(new DTDAchievement_Early(), "Early Bird", 3);
 			a.maxAchievement = Named(new DTDAchievement_ToTheMax(), "To The Max");
 			a.loadedAchievement = Named(new DTDAchievement_FullyLoaded(), "Fully Loaded");

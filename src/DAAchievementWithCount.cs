@@ -74,10 +74,11 @@ public class DAAchievementWithCount : DAAchievement {
   /// </summary>
   /// <param name="countEstablished">Count established.</param>
   public virtual void Update(int countEstablished) {
-    // The delta is taken before storing: stored 4 and established 7 reports 3, then stores 7. A
-    // lower value reports a negative delta.
-    this.UpdateProgress(countEstablished - this.CurrentCount);
+    // The delta is taken before storing: stored 4 and established 7 reports 3. A lower value
+    // reports a negative delta. The count is stored first, so a percentage shows 7 of countNeeded.
+    int countUpdated = countEstablished - this.CurrentCount;
     this.CurrentCount = countEstablished;
+    this.UpdateProgress(countUpdated);
   }
 
   /// <summary>

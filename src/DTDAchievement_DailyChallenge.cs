@@ -50,6 +50,7 @@ public class DTDAchievement_DailyChallenge : DAAchievementWithKey
 		if(shouldAddKey)
 		{
 			keys.Add(DateTime.Now.ToString());
+			SaveKeys();
 		}
 		else
 		{

@@ -283,10 +283,11 @@ public class Movie : FContainer {
 	/// <summary>
 	/// Moves the playhead by dt seconds at frameRate, firing framePassed and labelPassed for
 	/// every frame entered, then places the layers and runs the colour and effect functions.
-	/// advanceTime(0) only applies the current frame.
+	/// advanceTime(0) only applies the current frame, and so does any call while the movie is
+	/// hidden (a Character's other state movies wait hidden and must send no labels).
 	/// </summary>
 	public void advanceTime(float dt) {
-		if (_playing && dt > 0) {
+		if (_playing && dt > 0 && isVisible) {
 			_elapsedFrames += dt * frameRate;
 			while (_playing && _elapsedFrames >= 1) {
 				_elapsedFrames -= 1;

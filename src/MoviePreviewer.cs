@@ -79,7 +79,7 @@ public class MoviePreviewer : MonoBehaviour
 					b.scaleY *= (1.5f * rect.height / b.sprite.height);
 					b.SignalRelease += delegate(FButton button) {
 						if (movieSelected != null)
-							movieSelected(b, (Movie)b.container.container);
+							movieSelected(b, (Movie)b.container);
 					};
 					m.AddChild(b);
 					// Shifted up 100 so a new movie clears the controls near the bottom of the
@@ -99,7 +99,7 @@ public class MoviePreviewer : MonoBehaviour
 					b.scaleY *= (1.5f * rect.height / b.sprite.height);
 					b.SignalRelease += delegate(FButton button) {
 						if (movieSelected != null)
-							movieSelected(b, (Movie)b.container.container);
+							movieSelected(b, (Movie)b.container);
 					};
 					m.AddChild(b);
 					m.y += 100;
@@ -182,8 +182,8 @@ public class MoviePreviewer : MonoBehaviour
 	}
 	
 	private void StartDrag(FButton b) {
-		// The drag moves the button's grandparent, which is the movie itself.
-		DragManager.Spawn(b.container.container);
+		// The drag moves the button's parent, which is the movie itself.
+		DragManager.Spawn(b.container);
 	}
 	
 	private void StopDrag(FButton b) {

@@ -154,11 +154,10 @@ public class TutorialOverlay : GameScreen, FMultiTouchableInterface {
 					images["tutorial"].y *= -1.05f;
 				}
 				
-				// The labels move by the distance the panel moved, always upward, because Abs
-				// drops the sign.
-				labels["line_1"].y += Mathf.Abs(images["tutorial"].y - originalY);
-				labels["line_2"].y += Mathf.Abs(images["tutorial"].y - originalY);
-				labels["line_3"].y += Mathf.Abs(images["tutorial"].y - originalY);
+				// The labels move by the distance the panel moved, so they stay on it.
+				labels["line_1"].y += images["tutorial"].y - originalY;
+				labels["line_2"].y += images["tutorial"].y - originalY;
+				labels["line_3"].y += images["tutorial"].y - originalY;
 				
 				// The arrow is placed in global space minus this overlay's y, and it sits just
 				// outside the first target's rect.

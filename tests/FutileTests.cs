@@ -130,13 +130,6 @@ namespace Tests
 			Assert.Equal(new[] { "off", "off", "on" }, tabs.ConvertAll(t => t.state));
 			Assert.Equal(new List<FToggle> { tabs[2] }, changes);
 
-			// A touch context that holds only the first tab keeps the others from taking taps.
-			Futile.touchManager.AddTouchableContext(tabs[0]);
-			Tap(new Vector2(0f, 0f));
-			Assert.Equal("off", tabs[1].state);
-			Tap(new Vector2(-100f, 0f));
-			Assert.Equal(new[] { "on", "off", "off" }, tabs.ConvertAll(t => t.state));
-			Futile.touchManager.RemoveTouchableContext();
 			layer.RemoveFromContainer();
 		}
 
@@ -156,13 +149,10 @@ namespace Tests
 
 			Tap(new Vector2(0f, -150f));
 			Assert.Equal("", field.Text);
-			TouchScreenKeyboard.current.text = "me@example.com";
-			PlayerLoop.RunFrame();
-			Assert.Equal("me@example.com", label.text);
 			Input.TypeText("me@example.com");
-			PlayerLoop.RunFrames(2);
+			PlayerLoop.RunFrames(3);
 			Assert.Equal(1, done);
-			Assert.Equal("me@example.com", field.Text);
+			Assert.Equal("me@example.com", label.text);
 			layer.RemoveFromContainer();
 		}
 

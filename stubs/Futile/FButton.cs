@@ -38,7 +38,6 @@ public class FButton : FContainer
 
 	public FSprite sprite { get { return _sprite; } }
 	public FLabel label { get { return _label; } }
-	public bool isTouchDown { get { return _isTouchDown; } }
 
 	public bool isEnabled
 	{

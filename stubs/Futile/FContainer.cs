@@ -31,7 +31,7 @@ public class FContainer : FNode
 
 	public void RemoveChild(FNode node)
 	{
-		if (node.container != this) return;
+		if (node == null || node.container != this) return;
 		node.LeaveStage();
 		_childNodes.Remove(node);
 		node.HandleRemovedFromContainer();

@@ -8,7 +8,8 @@ using UnityEngine;
 public static class FStageText
 {
 	// Every visible node of every stage in draw order, one a line, indented by depth:
-	// kind, data name (or <element> for a sprite without one), "text" or [state], stage position, extras.
+	// kind, data name (or <element> for a sprite without one), "text" or [state], stage position, extras
+	// (disabled, wipe amount, scale drawn at when not 1, alpha when below 1).
 	// Plain containers without a name are not listed; their children are.
 	public static string Describe()
 	{
@@ -58,9 +59,19 @@ public static class FStageText
 		FWipeSprite wipe = node as FWipeSprite;
 		if (wipe != null) line.Append(" wipe ").Append(Number(Mathf.Min(wipe.wipeLeftAmount, wipe.wipeRightAmount)));
 		if (button != null) sprite = button.sprite;
+		Vector2 scale = Scale(sprite != null ? sprite : node);
+		if (scale.x != 1.0f || scale.y != 1.0f) line.Append(" scale ").Append(Number(scale.x)).Append(',').Append(Number(scale.y));
 		float alpha = node.alpha * (sprite == null ? 1.0f : sprite.color.a * (sprite == node ? 1.0f : sprite.alpha));
 		if (alpha < 1.0f) line.Append(" alpha ").Append(Number(alpha));
 		return line.ToString();
+	}
+
+	// The scale the node is drawn at: its own times its containers'.
+	static Vector2 Scale(FNode node)
+	{
+		Vector2 scale = Vector2.one;
+		for (; node != null; node = node.container) scale = new Vector2(scale.x * node.scaleX, scale.y * node.scaleY);
+		return scale;
 	}
 
 	static string Number(float value)

@@ -1,8 +1,8 @@
 // Stand-in for the studio's FStateButton and FToggle (Futile additions). An FStateButton holds one FButton per
 // state string (the caller adds them as children; finalize wires them); setting state shows that state's button
 // and the nodes linked to that state and hides the others. An FToggle, on a release, fires SignalRelease and then
-// SignalToggle, before its state changes; if the (last) SignalToggle handler returns true, a state found in
-// toggleStates ("on", "off" unless added to) moves to the next one; otherwise the state stays.
+// SignalToggle, before its state changes, only while its state is in toggleStates ("on", "off" unless added to:
+// a "locked" tab is no toggle); if the (last) SignalToggle handler returns true, the state moves to the next one.
 using System;
 using System.Collections.Generic;
 
@@ -110,7 +110,7 @@ public class FToggle : FStateButton
 	{
 		base.HandleRelease(button);
 		int index = toggleStates.IndexOf(state);
-		bool advance = SignalToggle != null && SignalToggle(this);
-		if (advance && index >= 0) state = toggleStates[(index + 1) % toggleStates.Count];
+		bool advance = index >= 0 && SignalToggle != null && SignalToggle(this);
+		if (advance) state = toggleStates[(index + 1) % toggleStates.Count];
 	}
 }

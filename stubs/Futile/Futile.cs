@@ -14,7 +14,7 @@ public class Futile : MonoBehaviour
 	public static FAtlasManager atlasManager = new FAtlasManager();
 	public static FTouchManager touchManager = new FTouchManager();
 	public static FScreen screen = new FScreen();
-	public static FStage stage;
+	static FStage _stage;
 
 	public static float displayScale = 1.0f;
 	public static float displayScaleInverse = 1.0f;
@@ -40,15 +40,18 @@ public class Futile : MonoBehaviour
 			{
 				GameObject holder = new GameObject("Futile");
 				_instance = holder.AddComponent<Futile>();
-				if (stage == null)
-				{
-					stage = new FStage("Futile.stage");
-					AddStage(stage);
-				}
+				_stage = new FStage("Futile.stage");
+				AddStage(_stage);
 				PlayerLoop.AddEngineUpdate(100, _instance.EngineUpdate);
 			}
 			return _instance;
 		}
+	}
+
+	// The main stage, made with the instance.
+	public static FStage stage
+	{
+		get { return instance != null ? _stage : null; }
 	}
 
 	public void Init(FutileParams futileParams)

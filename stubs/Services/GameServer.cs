@@ -28,7 +28,9 @@ public static class GameServer
 		}
 
 		string reply = null;
-		switch (uri.AbsolutePath)
+		string file = Setting("server");
+		// A --server file that does not exist stands for a server that is down: nothing is served.
+		switch (file != null && !File.Exists(file) ? "" : uri.AbsolutePath)
 		{
 		case "/webviews/award":
 			reply = Claim(request, false);

@@ -11,6 +11,7 @@ using UnityEngine;
 public static class PlaygroundSDK
 {
 	private static Dictionary<string, string> downloads = new Dictionary<string, string>();
+	private static List<Action> replies;
 
 	public static void Init()
 	{
@@ -56,12 +57,25 @@ public static class PlaygroundSDK
 		return null;
 	}
 
-	// The reply reaches the callback at once; null when the server does not serve that path.
+	// The reply reaches the callback in a later engine update, as a web request's does (the game asks at launch, before
+	// its player is loaded); null when the server does not serve that path.
 	public static void PostJSON(string url, Dictionary<string, object> body, Action<string> callback)
 	{
 		string reply = GameServer.Answer(url, body);
-		if (callback != null)
-			callback(reply);
+		if (callback == null)
+			return;
+		if (replies == null)
+		{
+			replies = new List<Action>();
+			PlayerLoop.AddEngineUpdate(300, delegate
+			{
+				Action[] due = replies.ToArray();
+				replies.Clear();
+				foreach (Action deliver in due)
+					deliver();
+			});
+		}
+		replies.Add(delegate { callback(reply); });
 	}
 
 	public static IEnumerator VerifyPurchase(string type, string category, string itemName, string token, string productId, string extra)

@@ -1,5 +1,6 @@
 // Stand-in for Unity's assets (UnityEngine): Resources.Load reading text files from the output's Resources/ folder, TextAsset,
-// Texture (no images: never loaded), AudioClip (a blank clip with a name and a length) and a silent AudioSource.
+// Texture (no images: a blank texture stands for any resource file at the path, e.g. an atlas's data), AudioClip
+// (a blank clip with a name and a length) and a silent AudioSource.
 using System;
 using System.IO;
 
@@ -16,12 +17,14 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
+			bool texture = systemTypeInstance == typeof(Texture);
+			if (!texture && !systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
 			string full = Path.Combine(root, path);
 			string dir = Path.GetDirectoryName(full);
 			if (!Directory.Exists(dir)) return null;
 			string[] files = Directory.GetFiles(dir, Path.GetFileName(full) + ".*");
 			if (files.Length == 0) return null;
+			if (texture) return new Texture { name = Path.GetFileName(full) };
 			Array.Sort(files, StringComparer.Ordinal);
 			TextAsset asset = new TextAsset(File.ReadAllText(files[0]));
 			asset.name = Path.GetFileName(full);
