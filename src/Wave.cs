@@ -345,6 +345,7 @@ public class Wave : FContainer
 		public static OnLevelStartedEarlyHandler OnLevelStartedEarly;
 		
         private float birthday;
+        private int hintWave = -1;
 		
         private float grabTime;
 
@@ -489,14 +490,17 @@ public class Wave : FContainer
 				birthday = Time.time + 19.99f;
 			}
 			
-            if (wave == 1 && liveCreepCount == 0 && TutorialManager.GetEvent("drag"))
+            // Each wave's hint is started once, not on every frame of the pause.
+            if (wave == 1 && hintWave != wave && liveCreepCount == 0 && TutorialManager.GetEvent("drag"))
             {
+                hintWave = wave;
                 ScreenManager.coroutineHandler.StartCoroutine(DelayTutorialDrag());
             }
 			
-            if (wave == 4 && liveCreepCount == 0 && TutorialManager.GetEvent("upgrade"))
+            if (wave == 4 && hintWave != wave && liveCreepCount == 0 && TutorialManager.GetEvent("upgrade"))
             {
-                ScreenManager.coroutineHandler.StartCoroutine(DelayTutorialDrag());
+                hintWave = wave;
+                ScreenManager.coroutineHandler.StartCoroutine(DelayTutorialUpgrade());
             }
 
             // indicator stuff
