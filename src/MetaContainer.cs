@@ -12,7 +12,8 @@ using MiniJSON;
  *
  * Layout: {"w":rootWidth,"h":rootHeight,"c":[nodes]}, each node {"k":kind,"n":name,...}
  * with kind img, btn, lbl, tgl (a button per state in "st"), box (children in "c") or
- * rect (a placeholder "w" by "h"); "x","y" place it in its parent and "s" scales it.
+ * rect (a placeholder "w" by "h"); "x","y" place it in its parent, "s" scales it and "v":0
+ * hides it.
  */
 public class MetaContainer : FContainer {
 
@@ -120,6 +121,7 @@ public class MetaContainer : FContainer {
 			if( scale != 1 ) {
 				made.scale = scale;
 			}
+			made.isVisible = GetFloat(node, "v", 1) != 0;
 			parent.AddChild(made);
 			if( kind == "box" ) {
 				Build((FContainer)made, GetList(node, "c"), position, originScale * scale);

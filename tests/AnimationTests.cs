@@ -24,12 +24,7 @@ namespace Tests
 		static void Start()
 		{
 			Time.timeScale = 1f;
-			if (Futile.resourceSuffix == "") {
-				FutileParams fp = new FutileParams(false, false, true, false);
-				fp.AddResolutionLevel(640f, 1136f, 2f, 2f, "_iphone5");
-				fp.origin = new Vector2(0.5f, 0.5f);
-				Futile.instance.Init(fp);
-			}
+			GameDriver.InitFutile();
 			if (host == null) {
 				AnimationManager.stop();
 				PlayerLoop.RunFrames(2);

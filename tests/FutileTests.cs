@@ -14,12 +14,7 @@ namespace Tests
 		static FContainer Start()
 		{
 			Time.timeScale = 1f;
-			if (Futile.resourceSuffix == "") {
-				FutileParams fp = new FutileParams(false, false, true, false);
-				fp.AddResolutionLevel(640f, 1136f, 2f, 2f, "_iphone5");
-				fp.origin = new Vector2(0.5f, 0.5f);
-				Futile.instance.Init(fp);
-			}
+			GameDriver.InitFutile();
 			Futile.touchManager.RemoveAllTouchableContexts();
 			Futile.touchManager.ClearTouchConstraints();
 			FContainer layer = new FContainer();

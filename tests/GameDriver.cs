@@ -58,6 +58,31 @@ namespace Tests
 			WaitFor("start_play");
 		}
 
+		// Prefs lines of a player past the first-run tutorial level, with the tutorial hints off.
+		public const string Played = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\n";
+
+		// One prefs line: a string value, else an int.
+		public static string Pref(string key, object value)
+		{
+			return (value is string ? "s\t" : "i\t") + key + "\t" + value + "\n";
+		}
+
+		// Seconds since 1970, as Player keeps its heart clock.
+		public static int Now()
+		{
+			return (int)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+		}
+
+		// Futile at the host's screen, as VerticalDefenderGame sets it up, for tests of parts without the whole game.
+		public static void InitFutile()
+		{
+			if (Futile.resourceSuffix != "") return;
+			FutileParams fp = new FutileParams(false, false, true, false);
+			fp.AddResolutionLevel(640f, 1136f, 2f, 2f, "_iphone5");
+			fp.origin = new Vector2(0.5f, 0.5f);
+			Futile.instance.Init(fp);
+		}
+
 		// Runs frames until a visible node has that name; fails after the timeout.
 		public static void WaitFor(string name, float seconds = 15f)
 		{

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Tests.GameDriver;
 
 namespace Tests
 {
@@ -14,18 +15,6 @@ namespace Tests
 	[Collection("Game")]
 	public class MenuTests
 	{
-		const string Played = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\n";
-
-		static string I(string key, object value)
-		{
-			return (value is string ? "s\t" : "i\t") + key + "\t" + value + "\n";
-		}
-
-		static int Now()
-		{
-			return (int)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-		}
-
 		// A later start (has_played_tutorial set): the splash's play button goes to the map, through the doors.
 		static MapScreen Map(string prefs = "")
 		{
@@ -115,8 +104,8 @@ namespace Tests
 		public void ProfilesShowTheirSlotsCreateRenameDeleteAndAskPremiumForSlotsTwoAndThree()
 		{
 			if (GameDriver.Isolated()) return;
-			GameDriver.Start("i\tplayer\t3\n" + I("player_name_3", "Cat") + I("player_gems_3", 7) + I("player_level_3", 2)
-				+ I("hearts_3", 2) + I("last_heart_time_3", Now()) + I("stars_earned_forest_1_3", 3));
+			GameDriver.Start("i\tplayer\t3\n" + Pref("player_name_3", "Cat") + Pref("player_gems_3", 7) + Pref("player_level_3", 2)
+				+ Pref("hearts_3", 2) + Pref("last_heart_time_3", Now()) + Pref("stars_earned_forest_1_3", 3));
 			GameDriver.Tap("start_profiles");
 			GameDriver.WaitFor("saves_back");
 			ProfileScreen profiles = Shown<ProfileScreen>();
@@ -173,8 +162,8 @@ namespace Tests
 			string config = Path.GetTempFileName();
 			File.WriteAllText(config, "ad_upsell_probability=1\n");
 			PlayerLoop.settings["config"] = config;
-			MapScreen map = Map(I("level_unlock_1", 2) + I("stars_earned_forest_1_1", 3) + I("stars_earned_forest_2_1", 4)
-				+ I("player_gems_1", 9) + I("player_xp_1", 50) + I("hearts_1", 3) + I("last_heart_time_1", Now()));
+			MapScreen map = Map(Pref("level_unlock_1", 2) + Pref("stars_earned_forest_1_1", 3) + Pref("stars_earned_forest_2_1", 4)
+				+ Pref("player_gems_1", 9) + Pref("player_xp_1", 50) + Pref("hearts_1", 3) + Pref("last_heart_time_1", Now()));
 			Assert.Equal("***", map.labels["forest_1_stars"].text);
 			Assert.Equal("*** heroic", map.labels["forest_2_stars"].text);
 			Assert.Equal("", map.labels["forest_3_stars"].text);
@@ -212,7 +201,7 @@ namespace Tests
 		public void ThePreviewShowsItsLevelModesAndSkullsAndPlaysTheChosenMode()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("level_unlock_1", 2) + I("stars_earned_forest_2_1", 5));
+			Map(Pref("level_unlock_1", 2) + Pref("stars_earned_forest_2_1", 5));
 			ThroughDoors("forest_2", "levelPreview_play");
 			LevelPreviewScreen preview = Shown<LevelPreviewScreen>();
 			LevelModel level = preview.level;
@@ -274,7 +263,7 @@ namespace Tests
 		public void TheSlotMachineSpinsUpgradesAndEquipsIntoThePreviewSlot()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("player_gems_1", 6));
+			Map(Pref("player_gems_1", 6));
 			ThroughDoors("forest_1", "levelPreview_play");
 			LevelPreviewScreen preview = Shown<LevelPreviewScreen>();
 			Assert.Equal("NOW!", preview.labels["booster_timer"].text);
@@ -367,7 +356,7 @@ namespace Tests
 		public void TheBestiaryShowsSeenCreepsSilhouettesTheRestScrollsAndCloses()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("creep_seen_14_1", 1) + I("boss_seen_bear_1", 1));
+			Map(Pref("creep_seen_14_1", 1) + Pref("boss_seen_bear_1", 1));
 			ThroughDoors("map_bestiary", "bestiary_close");
 			BestiaryScreen bestiary = Shown<BestiaryScreen>();
 			// The mouse is selected on opening; unseen, it is a black silhouette with no stats.
@@ -405,7 +394,7 @@ namespace Tests
 		{
 			if (GameDriver.Isolated()) return;
 			// Read back from the saved settings at the start: sound off.
-			Map(I("sound_enabled", 0));
+			Map(Pref("sound_enabled", 0));
 			AudioSource music = ((DamMusic)typeof(DamMusic).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).audio;
 			Assert.True(music.isPlaying);
 			GameDriver.Tap("map_settings");
@@ -429,9 +418,9 @@ namespace Tests
 			Assert.True(Player.instance.IsTutorialEnabled);
 			// Saved to the prefs file, which the next start reads.
 			string saved = File.ReadAllText(PlayerPrefs.filePath);
-			Assert.Contains(I("sound_enabled", 1), saved);
-			Assert.Contains(I("music_enabled", 0), saved);
-			Assert.Contains(I("tutorial_enabled", 1), saved);
+			Assert.Contains(Pref("sound_enabled", 1), saved);
+			Assert.Contains(Pref("music_enabled", 0), saved);
+			Assert.Contains(Pref("tutorial_enabled", 1), saved);
 
 			// Connect signs in to the achievements service, then shows its UI.
 			GameDriver.Tap("settings_connect");
@@ -454,8 +443,8 @@ namespace Tests
 		public void TheHudsGemAndHeartPopupsOfferPurchasesUnpaidTheEmailWidgetAndTheAdRefill()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("player_gems_1", 3) + I("hearts_1", 2) + I("last_heart_time_1", Now()) + I("smallGems_price", "1.99")
-				+ I("mediumGems_price", "4.99") + I("largeGems_price", "9.99") + I("premiumPackage_price", "2.99"));
+			Map(Pref("player_gems_1", 3) + Pref("hearts_1", 2) + Pref("last_heart_time_1", Now()) + Pref("smallGems_price", "1.99")
+				+ Pref("mediumGems_price", "4.99") + Pref("largeGems_price", "9.99") + Pref("premiumPackage_price", "2.99"));
 			GameDriver.Tap("map_addGems");
 			GameDriver.WaitFor("pre_moreGems_gem1");
 			GameDriver.Wait(0.6f);
@@ -511,7 +500,7 @@ namespace Tests
 		public void GenericPopupsOfTheMapAndPreviewCloseByOkayOrCancel()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("stars_earned_forest_1_1", 3));
+			Map(Pref("stars_earned_forest_1_1", 3));
 			// The daily challenge's first alert: cancel closes it.
 			GameDriver.Tap("map_dailyChallenge");
 			Assert.Equal("Daily Challenge!", Shown<GenericPopup>().labels["header"].text);

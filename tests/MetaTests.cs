@@ -5,6 +5,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
 using UnityEngine;
 using Xunit;
+using static Tests.GameDriver;
 
 namespace Tests
 {
@@ -16,19 +17,6 @@ namespace Tests
 	[Collection("Game")]
 	public class MetaTests
 	{
-		const string Played = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\n";
-
-		static string I(string key, object value)
-		{
-			return (value is string ? "s\t" : "i\t") + key + "\t" + value + "\n";
-		}
-
-		// Seconds as Player keeps its heart clock.
-		static int Now()
-		{
-			return (int)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-		}
-
 		// A later start on the map the splash's play button opens.
 		static void Map(string prefs = "")
 		{
@@ -124,7 +112,7 @@ namespace Tests
 		[Fact]
 		public void ProgressSavedOnSuspendIsWhatTheNextStartShows()
 		{
-			string saved = Start(nameof(WinForest1ThenSuspend), I("hearts_1", 4) + I("last_heart_time_1", Now() - 60));
+			string saved = Start(nameof(WinForest1ThenSuspend), Pref("hearts_1", 4) + Pref("last_heart_time_1", Now() - 60));
 			Start(nameof(StartAgain), saved);
 		}
 
@@ -158,7 +146,7 @@ namespace Tests
 		public void TheHudsHeartCountAndTimerFollowTheClockAndPremiumHidesThem()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("hearts_1", 3) + I("last_heart_time_1", Now()));
+			Map(Pref("hearts_1", 3) + Pref("last_heart_time_1", Now()));
 			Assert.Equal("3/5", Label("hearts_total"));
 			Assert.StartsWith("19:5", Label("hearts_timer"));
 			// One heart is due in seconds: its countdown, then 4 with a new interval of 20 minutes running.
@@ -218,7 +206,7 @@ namespace Tests
 			if (GameDriver.Isolated()) return;
 			// Yesterday's daily win is saved: today's makes a streak of two.
 			string yesterday = DateTime.Now.AddDays(-1).ToString();
-			Map(I("Achievement_Daily_Challenger0", yesterday) + I("stars_earned_forest_1_1", 2));
+			Map(Pref("Achievement_Daily_Challenger0", yesterday) + Pref("stars_earned_forest_1_1", 2));
 			// The map reports the stars of the level and its zone.
 			Assert.Equal(2, AchievementService.steps["achievement_star_collector"]);
 			Assert.Equal(2, AchievementService.steps["achievement_forest_explorer"]);
@@ -271,7 +259,7 @@ namespace Tests
 		public void TheDailyChallengeOfTheDayCountsDownPostsItsScoreAndPaysItsGemsOnce()
 		{
 			if (GameDriver.Isolated()) return;
-			Map(I("player_gems_1", 10));
+			Map(Pref("player_gems_1", 10));
 			GameDriver.Tap("map_dailyChallenge");
 			GameDriver.Tap("alert_okay");
 			GameDriver.WaitFor("levelPreview_daily_challenge_header");
@@ -342,7 +330,7 @@ namespace Tests
 
 		static string BuyThenSuspend(string unused)
 		{
-			Map(I("hearts_1", 1) + I("last_heart_time_1", Now()));
+			Map(Pref("hearts_1", 1) + Pref("last_heart_time_1", Now()));
 			GameDriver.Tap("map_addGems");
 			GameDriver.WaitFor("pre_moreGems_gem3");
 			GameDriver.Wait(0.6f);
@@ -379,8 +367,8 @@ namespace Tests
 			string server = TempFile("EMAIL50\nGIFT7 gems=25 hearts=3\nVIP premium ads\n");
 			try {
 				PlayerLoop.settings["server"] = server;
-				PlayerLoop.settings["launch-args"] = "defendthedam://award/EMAIL50";
-				string shown = Printed(() => Map(I("hearts_1", 1) + I("last_heart_time_1", Now())));
+				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://award/EMAIL50";
+				string shown = Printed(() => Map(Pref("hearts_1", 1) + Pref("last_heart_time_1", Now())));
 				Assert.Contains("[notification] Thank You! Enjoy your free gems!", shown);
 				Assert.Equal(50, Player.instance.currentGems);
 				Assert.True(Player.IsEmailCollected());
@@ -389,7 +377,7 @@ namespace Tests
 				Assert.DoesNotContain("award", shown);
 				Assert.Equal(50, Player.instance.currentGems);
 
-				PlayerLoop.settings["launch-args"] = "defendthedam://redeem/GIFT7";
+				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://redeem/GIFT7";
 				shown = Printed(() => { PlayerLoop.Pause(false); GameDriver.Wait(0.2f); });
 				Assert.Contains("[notification] Woohoo! Enjoy your gems!", shown);
 				Assert.Contains("[notification] Woohoo! Enjoy your hearts!", shown);
@@ -401,7 +389,7 @@ namespace Tests
 
 				// A server that is down sends no JSON.
 				PlayerLoop.settings["server"] = server + ".down";
-				PlayerLoop.settings["launch-args"] = "defendthedam://redeem/VIP";
+				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://redeem/VIP";
 				shown = Printed(() => { PlayerLoop.Pause(false); GameDriver.Wait(0.2f); });
 				Assert.Contains("[notification] Uh oh! Something went wrong.", shown);
 				Assert.False(Player.HasPremiumPack);
@@ -409,7 +397,7 @@ namespace Tests
 				// The same award token on another device's first start: already claimed.
 				PlayerLoop.settings["server"] = server;
 				PlayerPrefs.DeleteKey("email_collected");
-				PlayerLoop.settings["launch-args"] = "defendthedam://award/EMAIL50";
+				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://award/EMAIL50";
 				shown = Printed(() => { PlayerLoop.Pause(false); GameDriver.Wait(0.2f); });
 				Assert.Contains("[notification] Uh Oh! That reward has already been claimed!", shown);
 				Assert.Equal(75, Player.instance.currentGems);
@@ -426,7 +414,7 @@ namespace Tests
 			string config = TempFile("# remote config\nseconds_per_heart = 5\nemail_reward=75\n");
 			try {
 				PlayerLoop.settings["config"] = config;
-				Map(I("hearts_1", 3) + I("last_heart_time_1", Now()));
+				Map(Pref("hearts_1", 3) + Pref("last_heart_time_1", Now()));
 				PlayerPrefs.SetInt("last_heart_time_1", Now() - 4);
 				Assert.Equal(5, DtDConfig.SecondsPerHeart);
 				Assert.Equal(75, DtDConfig.FreeGemsFromEmail);

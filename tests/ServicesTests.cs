@@ -59,13 +59,13 @@ namespace Tests
 				Player.instance.SetHearts(1);
 				int gems = Player.instance.currentGems;
 
-				string shown = Launch("defendthedam://redeem/GIFT7");
+				string shown = Launch(ServerInteractions.URL_SCHEME + "://redeem/GIFT7");
 				Assert.Equal(gems + 25, Player.instance.currentGems);
 				Assert.Equal(4, Player.instance.GetHearts());
 				Assert.Contains("Enjoy your gems!", shown);
 				Assert.Contains("Enjoy your hearts!", shown);
 
-				shown = Launch("defendthedam://redeem/GIFT7");
+				shown = Launch(ServerInteractions.URL_SCHEME + "://redeem/GIFT7");
 				Assert.Equal(gems + 25, Player.instance.currentGems);
 				Assert.Equal(4, Player.instance.GetHearts());
 				Assert.Contains("Reward already claimed.", shown);
