@@ -58,6 +58,24 @@ namespace Tests
 			WaitFor("start_play");
 		}
 
+		// A later start: the splash's play button opens the map; waits until its doors are open.
+		public static void ToMap()
+		{
+			Tap("start_play");
+			WaitFor("map_back");
+			Wait(1f);
+		}
+
+		// The first node of that kind on the game's stage.
+		public static T Shown<T>() where T : FNode
+		{
+			for (int i = 0; i < Futile.stage.GetChildCount(); i++) {
+				T node = Futile.stage.GetChildAt(i) as T;
+				if (node != null) return node;
+			}
+			return null;
+		}
+
 		// Prefs lines of a player past the first-run tutorial level, with the tutorial hints off.
 		public const string Played = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\n";
 

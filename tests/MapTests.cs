@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Tests.GameDriver;
 
 namespace Tests
 {
@@ -14,20 +15,9 @@ namespace Tests
 		// button loads (the first map of a run shows no upsell or ad), once the doors are open.
 		static MapScreen StartOnMap(int levelsBeaten, string prefs = "")
 		{
-			GameDriver.Start("i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\ni\tlevel_unlock_1\t" + levelsBeaten + "\n" + prefs);
-			GameDriver.Tap("start_play");
-			GameDriver.WaitFor("map_back");
-			GameDriver.Wait(1f);
+			GameDriver.Start(GameDriver.Played + "i\tlevel_unlock_1\t" + levelsBeaten + "\n" + prefs);
+			GameDriver.ToMap();
 			return Shown<MapScreen>();
-		}
-
-		static T Shown<T>() where T : GameScreen
-		{
-			for (int i = 0; i < Futile.stage.GetChildCount(); i++) {
-				T screen = Futile.stage.GetChildAt(i) as T;
-				if (screen != null) return screen;
-			}
-			return null;
 		}
 
 		static void Drag(Vector2 from, Vector2 to)

@@ -21,9 +21,7 @@ namespace Tests
 		static void Map(string prefs = "")
 		{
 			GameDriver.Start(Played + prefs);
-			GameDriver.Tap("start_play");
-			GameDriver.WaitFor("map_back");
-			GameDriver.Wait(1f);
+			ToMap();
 		}
 
 		static string Label(string name)

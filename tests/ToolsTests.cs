@@ -1,6 +1,7 @@
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Tests.GameDriver;
 
 namespace Tests
 {
@@ -43,15 +44,6 @@ namespace Tests
 		static bool ShowsText(string text)
 		{
 			return FStageText.Describe().Contains("\"" + text + "\"");
-		}
-
-		static T Shown<T>() where T : FNode
-		{
-			for (int i = 0; i < Futile.stage.GetChildCount(); i++) {
-				T node = Futile.stage.GetChildAt(i) as T;
-				if (node != null) return node;
-			}
-			return null;
 		}
 
 		[Fact]
