@@ -332,7 +332,7 @@ public class Player
             float up_value = upgradeValues[tidx,lvl];
             
             int sidx = Array.IndexOf(upgrades, type);
-            return upgradeStrings[sidx].Replace("[pct]", Mathf.Abs(modifier*up_value).ToString());
+            return upgradeStrings[sidx].Replace("[pct]", Mathf.Abs(modifier*up_value).ToString("G7"));
         }
         
         /// <summary>
@@ -349,7 +349,7 @@ public class Player
             }
             
             float up_value = upgradeValues[Array.IndexOf(upgrades, type), GetUpgrade(gun, type)+1];
-            return "NEXT: "+Mathf.Abs(up_value*100)+"%";
+            return "NEXT: "+Mathf.Abs(up_value*100).ToString("G7")+"%";
         }
         
         public float GetDamHealthBonus()
@@ -513,7 +513,7 @@ public class Player
             
             // The threshold is the XP needed to leave the current level; reaching it triggers
             // LevelUp, which deducts it and may chain further level-ups through AddXP.
-            if (currentXP + how_much >= viewModel.threshold)  {
+            if (currentXP >= viewModel.threshold)  {
                 return LevelUp();
             } else {
                 return false;

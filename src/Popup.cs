@@ -511,7 +511,7 @@ public abstract class Popup : FContainer
 				screen.labels["damage"].text = model.GetDamage().ToString();
 				screen.labels["reload"].text = model.GetFireRate().ToString();
 				screen.labels["health"].text = model.GetMaxHealth().ToString();
-				screen.labels["range"].text = model.GetDisplayRange().ToString();
+				screen.labels["range"].text = model.GetDisplayRange().ToString("G7");
                 
 
 				// armor_break values are 0 = none, 1 = LOW, 2 = HIGH. An unknown type leaves the

@@ -32,18 +32,30 @@ namespace Tests
 		public static bool Isolated()
 		{
 			if (AssemblyLoadContext.GetLoadContext(typeof(GameDriver).Assembly) != AssemblyLoadContext.Default) return false;
-			MethodBase test = new StackFrame(1).GetMethod();
+			RunFresh(new StackFrame(1).GetMethod(), null);
+			return true;
+		}
+
+		// Runs the step (a static method of a test class) on fresh copies of the game's assemblies, as one start of the
+		// program, and returns what it returns: a test of two starts hands the first one's saved prefs to the second.
+		public static string Fresh(Func<string, string> step, string arg)
+		{
+			return (string)RunFresh(step.Method, new object[] { arg });
+		}
+
+		static object RunFresh(MethodBase test, object[] args)
+		{
 			FreshStart context = new FreshStart();
 			try {
 				Type type = context.LoadFromAssemblyName(new AssemblyName("Tests")).GetType(test.DeclaringType.FullName);
 				MethodInfo method = type.GetMethod(test.Name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-				method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type), null);
+				return method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type), args);
 			} catch (TargetInvocationException e) {
 				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				return null;
 			} finally {
 				context.Unload();
 			}
-			return true;
 		}
 
 		// Starts the game on a new PlayerPrefs file (with the given lines, in its format, if any) and waits for the splash.

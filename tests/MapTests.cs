@@ -5,7 +5,7 @@ using static Tests.GameDriver;
 namespace Tests
 {
 	/// <summary>
-	/// The map and the level-up popup as the game shows them: the game started as the host starts it (GameDriver), the
+	/// The map as the game shows it: the game started as the host starts it (GameDriver), the
 	/// map reached by the splash's play button, and taps and drags through Futile's touches.
 	/// </summary>
 	[Collection("Game")]
@@ -80,26 +80,5 @@ namespace Tests
 			Assert.Null(Shown<LevelPreviewScreen>());
 		}
 
-		[Fact]
-		public void AVictoryThatLevelsThePlayerUpShowsTheLevelUpPopupUntilItsButtonIsTapped()
-		{
-			if (GameDriver.Isolated()) return;
-			StartOnMap(0);
-			int gems = Player.instance.currentGems;
-			LevelModel level = LevelModel.FindByProperty("name", "forest_1");
-			// The victory a full-health win on forest_1 shows: its 100 XP take the player to level 2.
-			ScreenManager.transitionScreen(new VictoryScreen(level, level.startingHealth, 100, 1, false), ScreenSourceDirection.Instant);
-			GameDriver.WaitFor("levelUp_okay");
-
-			LevelUpScreen popup = Shown<LevelUpScreen>();
-			Assert.Equal(2, Player.instance.currentLevel);
-			Assert.Equal("LEVEL 2", popup.labels["levelUp_level"].text);
-			Assert.Equal("+" + (Player.instance.currentGems - gems) + " GEMS", popup.labels["levelUp_gems"].text);
-			Assert.Equal("+" + PlayerLevelModel.Find(2).skillPointReward + " SKILL POINTS", popup.labels["levelUp_skills"].text);
-
-			GameDriver.Tap("levelUp_okay");
-			Assert.Null(Shown<LevelUpScreen>());
-			Assert.NotNull(Shown<VictoryScreen>());
-		}
 	}
 }

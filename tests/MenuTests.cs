@@ -142,6 +142,7 @@ namespace Tests
 			// Delete asks first; cancel keeps the profile, okay wipes it and moves to another.
 			GameDriver.Tap("deleteProfile3");
 			Assert.Equal("Warning!", Shown<GenericPopup>().labels["header"].text);
+			Assert.Equal(" this profile?", Shown<GenericPopup>().labels["line3"].text);
 			GameDriver.Tap("confirm_cancel");
 			Assert.True(Player.HasPlayer(3));
 			GameDriver.Tap("deleteProfile3");
@@ -348,6 +349,14 @@ namespace Tests
 			Assert.Equal(0, Player.instance.GetUpgrade("cannon", "blast"));
 			Assert.Equal(points + " / " + points, upgrades.labels["skill_points"].text);
 
+			// The dam's start coins, three levels: the texts show whole percents.
+			GameDriver.Tap("tree1");
+			GameDriver.Tap("buy_2");
+			GameDriver.Tap("buy_2");
+			Assert.Equal("NEXT: 15%", upgrades.labels["next_2"].text);
+			GameDriver.Tap("buy_2");
+			Assert.Equal("15% more coins.", upgrades.labels["desc_2_line_2"].text);
+
 			ThroughDoors("metaupgrades_done", "map_back");
 			Assert.Null(Shown<UpgradeScreen>());
 		}
@@ -452,10 +461,6 @@ namespace Tests
 			Assert.Equal("1.99", gems.labels["gem1_cost"].text);
 			Assert.Equal("9.99", gems.labels["gem3_cost"].text);
 			Assert.Equal("2.99", gems.labels["infiniteHearts_cost"].text);
-			GameDriver.Tap("pre_moreGems_gem2");
-			GameDriver.Wait(0.5f);
-			Assert.Equal(3, Player.instance.currentGems);
-			Assert.Same(gems, Shown<PremiumGemPopup>());
 
 			// The email goes out only past the age gate; the server's answer shows the thanks.
 			EmailWidget email = gems.emailWidget;
@@ -471,29 +476,12 @@ namespace Tests
 			Gone("pre_moreGems_close");
 
 			Hearts();
-			GameDriver.Tap("moreHearts_infiniteHearts");
-			Gone("moreHearts_close");
-			Assert.False(Player.HasPremiumPack);
-			Assert.Equal(2, Player.instance.GetHearts());
-			Hearts();
 			GameDriver.Tap("moreHearts_refill");
 			Gone("moreHearts_close");
 			Assert.Equal(5, Player.instance.GetHearts());
 			Hearts();
 			GameDriver.Tap("moreHearts_close");
 			Gone("moreHearts_close");
-
-			// With the premium pack (bought by this test's own store call) the plain gem popup opens and the hearts go.
-			GoogleIABManager.TestOnlyRaisePurchaseSucceeded("menu-token", "premium");
-			Assert.True(Player.HasPremiumPack);
-			GameDriver.Wait(0.2f);
-			Assert.False(GameDriver.Shows("map_addHearts"));
-			GameDriver.Tap("map_addGems");
-			GameDriver.WaitFor("post_moreGems_gem1");
-			GameDriver.Wait(0.6f);
-			Assert.Null(Shown<PremiumGemPopup>());
-			GameDriver.Tap("post_moreGems_close");
-			Gone("post_moreGems_close");
 		}
 
 		[Fact]

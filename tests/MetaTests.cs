@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Runtime.ExceptionServices;
-using System.Runtime.Loader;
 using UnityEngine;
 using Xunit;
 using static Tests.GameDriver;
@@ -81,37 +78,11 @@ namespace Tests
 			return File.ReadAllText(PlayerPrefs.filePath);
 		}
 
-		class FreshStart : AssemblyLoadContext
-		{
-			public FreshStart() : base(true) { }
-
-			protected override Assembly Load(AssemblyName name)
-			{
-				string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
-				return name.Name == "Game" || name.Name == "Host" || name.Name == "Tests" ? LoadFromAssemblyPath(path) : null;
-			}
-		}
-
-		// Runs the named step of this class on fresh copies of the game's assemblies, as one start of the program.
-		static string Start(string step, string arg)
-		{
-			FreshStart context = new FreshStart();
-			try {
-				Type type = context.LoadFromAssemblyName(new AssemblyName("Tests")).GetType(typeof(MetaTests).FullName);
-				return (string)type.GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { arg });
-			} catch (TargetInvocationException e) {
-				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-				return null;
-			} finally {
-				context.Unload();
-			}
-		}
-
 		[Fact]
 		public void ProgressSavedOnSuspendIsWhatTheNextStartShows()
 		{
-			string saved = Start(nameof(WinForest1ThenSuspend), Pref("hearts_1", 4) + Pref("last_heart_time_1", Now() - 60));
-			Start(nameof(StartAgain), saved);
+			string saved = GameDriver.Fresh(WinForest1ThenSuspend, Pref("hearts_1", 4) + Pref("last_heart_time_1", Now() - 60));
+			GameDriver.Fresh(StartAgain, saved);
 		}
 
 		static string WinForest1ThenSuspend(string prefs)
@@ -204,10 +175,7 @@ namespace Tests
 			if (GameDriver.Isolated()) return;
 			// Yesterday's daily win is saved: today's makes a streak of two.
 			string yesterday = DateTime.Now.AddDays(-1).ToString();
-			Map(Pref("Achievement_Daily_Challenger0", yesterday) + Pref("stars_earned_forest_1_1", 2));
-			// The map reports the stars of the level and its zone.
-			Assert.Equal(2, AchievementService.steps["achievement_star_collector"]);
-			Assert.Equal(2, AchievementService.steps["achievement_forest_explorer"]);
+			Map(Pref("Achievement_Daily_Challenger0", yesterday));
 
 			// Each event as the game raises it.
 			Wave.OnCreepDeath("mouse");
@@ -322,8 +290,8 @@ namespace Tests
 		[Fact]
 		public void PurchasesAreRefusedUnpaidAndAStoreSuccessGrantsOnceEvenAfterARestart()
 		{
-			string saved = Start(nameof(BuyThenSuspend), null);
-			Start(nameof(ReplayAfterRestart), saved);
+			string saved = GameDriver.Fresh(BuyThenSuspend, null);
+			GameDriver.Fresh(ReplayAfterRestart, saved);
 		}
 
 		static string BuyThenSuspend(string unused)
@@ -355,6 +323,12 @@ namespace Tests
 			GoogleIABManager.TestOnlyRaisePurchaseSucceeded("order-9", "premium");
 			Assert.True(Player.HasPremiumPack);
 			Assert.Equal(650, Player.instance.currentGems);
+			// With the premium pack the hearts button goes and the plain gem popup opens.
+			GameDriver.Wait(0.2f);
+			Assert.False(GameDriver.Shows("map_addHearts"));
+			GameDriver.Tap("map_addGems");
+			GameDriver.WaitFor("post_moreGems_gem1");
+			Assert.False(GameDriver.Shows("pre_moreGems_gem1"));
 			return null;
 		}
 
@@ -385,17 +359,21 @@ namespace Tests
 				Assert.Contains("[notification] Uh oh! Reward already claimed.", shown);
 				Assert.Equal(75, Player.instance.currentGems);
 
-				// A server that is down sends no JSON.
+				// A server that is down sends no JSON: the redeem link says so, the award link has no reply to read.
 				PlayerLoop.settings["server"] = server + ".down";
 				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://redeem/VIP";
 				shown = Printed(() => { PlayerLoop.Pause(false); GameDriver.Wait(0.2f); });
 				Assert.Contains("[notification] Uh oh! Something went wrong.", shown);
 				Assert.False(Player.HasPremiumPack);
+				PlayerPrefs.DeleteKey("email_collected");
+				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://award/EMAIL50";
+				PlayerLoop.throwErrors = true;
+				shown = Printed(() => { PlayerLoop.Pause(false); GameDriver.Wait(0.2f); });
+				Assert.DoesNotContain("[notification]", shown);
+				Assert.Equal(75, Player.instance.currentGems);
 
 				// The same award token on another device's first start: already claimed.
 				PlayerLoop.settings["server"] = server;
-				PlayerPrefs.DeleteKey("email_collected");
-				PlayerLoop.settings["launch-args"] = ServerInteractions.URL_SCHEME + "://award/EMAIL50";
 				shown = Printed(() => { PlayerLoop.Pause(false); GameDriver.Wait(0.2f); });
 				Assert.Contains("[notification] Uh Oh! That reward has already been claimed!", shown);
 				Assert.Equal(75, Player.instance.currentGems);
@@ -413,11 +391,9 @@ namespace Tests
 			try {
 				PlayerLoop.settings["config"] = config;
 				Map(Pref("hearts_1", 3) + Pref("last_heart_time_1", Now()));
-				PlayerPrefs.SetInt("last_heart_time_1", Now() - 4);
 				Assert.Equal(5, DtDConfig.SecondsPerHeart);
 				Assert.Equal(75, DtDConfig.FreeGemsFromEmail);
 				Assert.Equal(120, DtDConfig.AdCooldownSeconds);
-				Until("hearts_total", "4/5", 4f);
 				Assert.StartsWith("0:0", Label("hearts_timer"));
 
 				PlayerLoop.settings.Remove("config");

@@ -539,14 +539,19 @@ namespace Tests
 			Assert.Equal(3, Player.instance.GetHearts());
 			Assert.Equal(1, PlayerPrefs.GetInt("level_unlock_1"));
 			Assert.Equal("YOU GAINED 100 XP", Label("you_gained_xp"));
-			// forest_1's 100 XP reach player level 1's threshold (100): the level-up screen shows its rewards.
+			// forest_1's 100 XP, counted up one a frame, reach player level 1's threshold (100) with the last one: the
+			// level-up leaves none over, and its screen shows the rewards until its button is tapped.
+			RunUntil(() => Player.instance.currentLevel == 2, 5f, "the level-up");
+			Assert.Equal(0, Player.instance.currentXP);
 			RunUntil(() => GameDriver.Shows("levelUp_okay"), 5f, "the level-up screen");
 			Assert.Equal("LEVEL 2", Label("levelUp_level"));
+			Assert.Equal("+1 GEMS", Label("levelUp_gems"));
 			Assert.Equal("+11 SKILL POINTS", Label("levelUp_skills"));
-			Assert.Equal(2, Player.instance.currentLevel);
 			Assert.Equal(1, Player.instance.currentGems);
 			GameDriver.Tap("levelUp_okay");
 			GameDriver.Wait(0.5f);
+			Assert.Null(Shown<LevelUpScreen>());
+			Assert.NotNull(Shown<VictoryScreen>());
 			Assert.Equal("Menu", Music().clip.name);
 			GameDriver.Tap("victory_restart");
 			GameDriver.WaitFor("levelPreview_play");

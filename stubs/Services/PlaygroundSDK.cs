@@ -58,11 +58,11 @@ public static class PlaygroundSDK
 	}
 
 	// The reply reaches the callback in a later engine update, as a web request's does (the game asks at launch, before
-	// its player is loaded); null when the server does not serve that path.
+	// its player is loaded); a request that no server answered has no reply, and the callback is not called.
 	public static void PostJSON(string url, Dictionary<string, object> body, Action<string> callback)
 	{
 		string reply = GameServer.Answer(url, body);
-		if (callback == null)
+		if (callback == null || reply == null)
 			return;
 		if (replies == null)
 		{
