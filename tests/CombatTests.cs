@@ -13,12 +13,10 @@ namespace Tests
 	[Collection("Game")]
 	public class CombatTests
 	{
-		const string Prefs = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\n";
-
 		// The level loaded as the first run's shortcut loads forest_1: the game atlases, then the level in mode 1.
 		static LevelScreen Play(string level, string prefs = "")
 		{
-			GameDriver.Start(Prefs + prefs);
+			GameDriver.Start(GameDriver.Played + prefs);
 			DtDScreenManager.LoadGameAtlases(delegate { DtDScreenManager.LoadLevelScreen(LevelModel.FindByProperty("name", level)).mode = 1; }, level);
 			GameDriver.WaitFor("pause");
 			PlayerLoop.throwErrors = true;
@@ -152,7 +150,7 @@ namespace Tests
 		{
 			if (GameDriver.Isolated()) return;
 			// forest_10 from its preview's play button, pellet guns on lanes 1 to 3.
-			GameDriver.Start(Prefs);
+			GameDriver.Start(GameDriver.Played);
 			DtDScreenManager.LoadPreviewScreen("forest_10");
 			GameDriver.WaitFor("levelPreview_play");
 			GameDriver.Wait(1.5f);

@@ -79,6 +79,5 @@ namespace Tests
 			Assert.Same(map, Shown<MapScreen>());
 			Assert.Null(Shown<LevelPreviewScreen>());
 		}
-
 	}
 }

@@ -12,9 +12,7 @@ namespace Tests
 	[Collection("Game")]
 	public class PlayTests
 	{
-		const string Profile = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\ni\tlevel_unlock_1\t9\n";
-
-		static string Now { get { return "" + (int)System.DateTime.Now.Subtract(new System.DateTime(1970, 1, 1)).TotalSeconds; } }
+		const string Profile = GameDriver.Played + "i\tlevel_unlock_1\t9\n";
 
 		static void Start(string prefs)
 		{
@@ -125,7 +123,7 @@ namespace Tests
 		{
 			if (GameDriver.Isolated()) return;
 			// Piggy Bank (+20% coins), Sturdy Dam (+20% health), Discount; dam upgrades start coins and health at level 2 (+10%).
-			LevelScreen level = Play("forest_2", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + Now + "\ns\tEQUIPPED_BOOSTS_KEY1\t4,5,1\n"
+			LevelScreen level = Play("forest_2", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\ns\tEQUIPPED_BOOSTS_KEY1\t4,5,1\n"
 				+ "i\t1_dam_startcoins\t2\ni\t1_dam_damhealth\t2\n");
 
 			Assert.Equal(2, Player.instance.GetHearts());
@@ -144,7 +142,7 @@ namespace Tests
 		public void PlayWithNoHeartLeftShowsTheOutOfHeartsPopupInstead()
 		{
 			if (GameDriver.Isolated()) return;
-			Start(Profile + "i\thearts_1\t0\ni\tlast_heart_time_1\t" + Now + "\n");
+			Start(Profile + "i\thearts_1\t0\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\n");
 			GameDriver.Tap("start_play");
 			GameDriver.WaitFor("map_back");
 			Settle();
@@ -484,7 +482,7 @@ namespace Tests
 		public void RestartOrQuitGiveTheHeartAndBoostsBackBeforeTheFirstWaveAndAskFirstAfterIt()
 		{
 			if (GameDriver.Isolated()) return;
-			Play("forest_2", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + Now + "\ns\tEQUIPPED_BOOSTS_KEY1\t4,5,1\n");
+			Play("forest_2", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\ns\tEQUIPPED_BOOSTS_KEY1\t4,5,1\n");
 			Assert.Equal(2, Player.instance.GetHearts());
 			GameDriver.Tap("pause");
 			GameDriver.Tap("paused_restart");
@@ -525,7 +523,7 @@ namespace Tests
 		public void VictoryGivesStarsAHeartTheXpWithALevelUpAndOpensTheNextLevel()
 		{
 			if (GameDriver.Isolated()) return;
-			LevelScreen level = Play("forest_1", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + Now + "\ni\tlevel_unlock_1\t0\n");
+			LevelScreen level = Play("forest_1", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\ni\tlevel_unlock_1\t0\n");
 			for (int s = 1; s <= 5; s++) Buy(s, "pellet");
 			GameDriver.Tap("next_wave_bkg");
 			Wave.WaveMaker maker = level.wave.waveMaker;
@@ -642,7 +640,7 @@ namespace Tests
 		public void TheDamBreaksToTheDefeatScreenWhoseSkillPointAlertLeadsToUpgradesAndRestartToThePreview()
 		{
 			if (GameDriver.Isolated()) return;
-			LevelScreen level = Play("forest_1", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + Now + "\ni\tbonus_skill_pts\t5\n");
+			LevelScreen level = Play("forest_1", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\ni\tbonus_skill_pts\t5\n");
 			BreakTheDam(level);
 			Assert.False(level.dam.IsAlive());
 			Assert.Equal("YOU GAINED 0 XP", Label("you_gained_xp"));

@@ -13,8 +13,6 @@ namespace Tests
 	[Collection("Game")]
 	public class ToolsTests
 	{
-		const string Prefs = "i\tplayer\t1\ni\thas_played_tutorial\t1\ni\ttutorial_enabled\t0\n";
-
 		// A tap on a GUI point (GUI coordinates: pixels from the top-left).
 		static void TapGui(float x, float y)
 		{
@@ -105,7 +103,7 @@ namespace Tests
 		public void TheColourScreenStepsTheTintSavesASwatchThatRestoresItAndGoesBackToTheMap()
 		{
 			if (GameDriver.Isolated()) return;
-			GameDriver.Start(Prefs);
+			GameDriver.Start(Played);
 			VerticalDefenderGame.instance.LoadColorFiddleScreen(null);
 			GameDriver.Wait(0.2f);
 
@@ -136,7 +134,7 @@ namespace Tests
 		public void APatchReplacesElementsAndALayoutUntilUnloadedAndLoadsOnce()
 		{
 			if (GameDriver.Isolated()) return;
-			GameDriver.Start(Prefs);
+			GameDriver.Start(Played);
 			FAtlasElement pack = Futile.atlasManager.GetElementWithName("storeGemsPack1");
 			Assert.False(new MetaContainer("store", false).labels.ContainsKey("sale"));
 
@@ -156,7 +154,7 @@ namespace Tests
 		public void TheStoresPacksAddTheirGemsToTheTotalAndDoneGoesToTheMap()
 		{
 			if (GameDriver.Isolated()) return;
-			GameDriver.Start(Prefs);
+			GameDriver.Start(Played);
 			int gems = Player.instance.currentGems;
 			StoreScreen store = new StoreScreen();
 			ScreenManager.transitionScreen(store, ScreenSourceDirection.Instant);
