@@ -266,6 +266,7 @@ public abstract class Gun : FContainer
 
         public override void configureAnimation()
         {
+            gunAnimation.movie.labelPassed -= onLabelPassed;
             gunAnimation.movie.labelPassed += onLabelPassed;
         }
 
@@ -548,7 +549,7 @@ public abstract class Gun : FContainer
                     return false;
                 }
                 //second condition is to ensure it's within the cone spread of the center line
-                return Vector2.Angle(creep.GetPosition() - barrel_location, new Vector2(0, 1)) < (CONE_SPREAD * Mathf.Rad2Deg);
+                return Vector2.Angle(creep.GetPosition() - barrel_location, new Vector2(0, 1)) < (CONE_SPREAD / 2f * Mathf.Rad2Deg);
             }
         }
 
@@ -784,9 +785,8 @@ public abstract class Gun : FContainer
         if (berserkLeft > 0) {
             berserkLeft -= dt;
         }
-        // Termite damage is applied without checking the result here, so a gun it kills is never
-        // routed through Die().
-        gunHealth.Damage(ChallengeModel.ModifierFor("termites") * Time.deltaTime);
+        // Termite damage goes through TakeDamage, so a gun it kills is routed through Die().
+        TakeDamage(ChallengeModel.ModifierFor("termites") * Time.deltaTime);
 	}
 
     public virtual bool IsAlive()

@@ -25,7 +25,7 @@ public class GunAnimation
             movie.container.RemoveChild(movie);
         }
 		this.movie = AnimationManager.GetAnimation(model.swfName, model.movieName);
-		if(Futile.resourceSuffix == "_ipad"){
+		if(Futile.resourceSuffix == "_ipad" && movie != null){
 			this.movie.scale = 0.5f;
 		}
 		

@@ -329,6 +329,8 @@ public class GunBullet : MovieBullet
                 this._hasDetonated = true;
                 this.movie.isVisible = false;
                 this.velocity = 0;
+                this._velocityX = 0;
+                this._velocityY = 0;
 
             }
         }

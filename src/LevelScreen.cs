@@ -499,6 +499,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 	public override void HandleRemovedFromStage (){
 		Futile.instance.SignalUpdate -= HandleUpdate;
 		Futile.touchManager.RemoveMultiTouchTarget(this);
+		Popup.popupRequestEvent -= DisplayPopup;
 		base.HandleRemovedFromStage();
 	}
 
@@ -560,6 +561,9 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 			if(!ShowDamBreak)
 			{
 				ScreenManager.showScreen(youLoseScreen, ScreenSourceDirection.Instant, true);
+				if (OnLevelEnded != null) {
+					OnLevelEnded ();
+				}
 			} else {
 				if (dambreak == null) {
 					dambreak = AnimationManager.GetAnimation ("damBreak_intro");
@@ -950,14 +954,6 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 						this.bulletsLayer.AddChild(b);
 					}
 				}
-				if (b is GunBullet) {
-					GunBullet pb = (GunBullet)b;
-					// OnBulletDestroyed is raised when a bullet joins the live list, not when it
-					// dies. Its kill count is whatever AlreadyHit holds at that moment.
-					if (LevelScreen.OnBulletDestroyed != null) {
-						LevelScreen.OnBulletDestroyed((string)pb.data, pb.AlreadyHit.Count);
-					}
-				}
 			}
 		}
 		this.bulletBorn.Clear();
@@ -966,6 +962,14 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 			if (b != null) {
 				bullets.Remove(b);
 				b.RemoveFromContainer();
+				if (b is GunBullet) {
+					GunBullet pb = (GunBullet)b;
+					// OnBulletDestroyed is raised when a bullet leaves the live list, before the
+					// pool clears its AlreadyHit, so the count it gives is every creep it hit.
+					if (LevelScreen.OnBulletDestroyed != null) {
+						LevelScreen.OnBulletDestroyed((string)pb.data, pb.AlreadyHit.Count);
+					}
+				}
 				// FlameStream and LaserBeam are excluded here, so they are never given back to the
 				// GunBullet pool.
 				if (b is GunBullet && !(b is FlameStream) && !(b is LaserBeam)) {

@@ -103,6 +103,8 @@ namespace Tests
 			List<Creep> lane = ls.wave.creeps[2];
 			float inRange = 0, firstShot = 0;
 			Creep dead = null;
+			List<int> told = new List<int>();
+			LevelScreen.OnBulletDestroyed += (name, kills) => told.Add(kills);
 			Run(30, delegate {
 				shots.Look();
 				foreach (Creep c in lane) {
@@ -118,6 +120,8 @@ namespace Tests
 			Assert.True(inRange > 0 && firstShot == inRange, "in range at " + inRange + ", first shot at " + firstShot);
 			Assert.NotNull(dead);
 			Assert.Equal(wallet + dead.model.reward, ls.dam.GetWallet());
+			// Each bullet is told when it is spent, with the creeps it hit: those that hit the mouse, one each.
+			Assert.Contains(1, told);
 			GameDriver.WaitFor("death_value");
 			Assert.Contains("FLabel death_value \"" + dead.model.reward + "\"", FStageText.Describe());
 

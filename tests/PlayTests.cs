@@ -227,6 +227,16 @@ namespace Tests
 			GameDriver.Tap("buyTurret_close");
 			GameDriver.Wait(0.1f);
 			Assert.Null(level.dam.turrets[1].gun);
+			// Termites eat the pellet gun to its break: it is gone from its slot, and its lock with it.
+			ChallengeModel.ActivateChallenge("termites");
+			Gun pellet = level.dam.turrets[2].gun;
+			pellet.TakeDamage(pellet.GetHealth() - 0.05f);
+			GameDriver.Wait(1f);
+			Assert.False(pellet.IsAlive());
+			Assert.Null(level.dam.turrets[2].gun);
+			TapSlot(2);
+			GameDriver.WaitFor("buyTurret_close");
+			Assert.Contains("FToggle pellet [off]", FStageText.Describe());
 		}
 
 		[Fact]
@@ -482,7 +492,7 @@ namespace Tests
 		public void RestartOrQuitGiveTheHeartAndBoostsBackBeforeTheFirstWaveAndAskFirstAfterIt()
 		{
 			if (GameDriver.Isolated()) return;
-			Play("forest_2", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\ns\tEQUIPPED_BOOSTS_KEY1\t4,5,1\n");
+			LevelScreen first = Play("forest_2", "i\thearts_1\t3\ni\tlast_heart_time_1\t" + GameDriver.Now() + "\ns\tEQUIPPED_BOOSTS_KEY1\t4,5,1\n");
 			Assert.Equal(2, Player.instance.GetHearts());
 			GameDriver.Tap("pause");
 			GameDriver.Tap("paused_restart");
@@ -497,6 +507,8 @@ namespace Tests
 			GameDriver.Tap("paused_quit");
 			GameDriver.WaitFor("confirm_okay");
 			Assert.Equal("Are you sure?", Label("header"));
+			// The pause popup went to the new level alone, not to the restarted one.
+			Assert.False(first.hasPopup);
 			GameDriver.Tap("confirm_cancel");
 			GameDriver.Wait(0.1f);
 			Assert.Same(level, LevelScreen.currentLevelScreen);
@@ -655,7 +667,14 @@ namespace Tests
 			Assert.Equal("forest_1", Shown<LevelPreviewScreen>().level.name);
 
 			level = PlayFromPreview("forest_1");
+			// On a tablet (no dam-break movie) the loss is told to the level-end listeners as well.
+			int ended = 0;
+			LevelScreen.OnLevelEnded += () => ended++;
+			string suffix = Futile.resourceSuffix;
+			Futile.resourceSuffix = "_ipad";
 			BreakTheDam(level);
+			Futile.resourceSuffix = suffix;
+			Assert.Equal(1, ended);
 			GameDriver.Tap("upgrade_go");
 			GameDriver.WaitFor("metaupgrades_done");
 			Assert.NotNull(Shown<UpgradeScreen>());
