@@ -216,9 +216,9 @@ public class BoosterScreen : GameScreen
             break;
         case "freeSpin":
 			PlaygroundSDK.LogEvent("buy", "boosts", "freespin");
-			// Free spins charge no gems; the bonus count is spent here and is not checked for
-			// being above zero.
-			--Player.BonusSpins;
+			// Free spins charge no gems; a bonus spin is spent if one is held, else the spin is the
+			// cooldown's.
+			if (Player.BonusSpins > 0) --Player.BonusSpins;
             ResetSlotMachine();
             StartSpinning();
             break;
@@ -409,7 +409,7 @@ public class BoosterScreen : GameScreen
 
             rewardContainer.buttons["slot_max"].isVisible = false;
             // The reward is decided in the tween's completion callback, after the dropdown is back
-            // in place, not on this frame.
+            // in place, not on this frame; the toggle shows again there.
             Go.to(rewardContainer, 0.25f, new TweenConfig().onComplete(RewardBoost).floatProp("y", 0).setEaseType(EaseType.BackOut));
             isSpinning = false;
 		    
@@ -424,7 +424,6 @@ public class BoosterScreen : GameScreen
 			// After any spin the toggle offers a free spin if bonus spins remain, otherwise the
 			// cheaper spin-again.
 			slotContainer.toggles["slot"].state = Player.BonusSpins > 0 ? "freeSpin" : "spinAgain";
-			slotContainer.toggles["slot"].isVisible = true;
 
             // Unsubscribing ends the animation. StartSpinning subscribes again for each spin, so
             // this must run exactly once per spin.
@@ -476,6 +475,7 @@ public class BoosterScreen : GameScreen
             chosenItem =  RXRandom.AnyItem(slotItems);
         }
         ShowRewardedBoost(chosenItem);
+        slotContainer.toggles["slot"].isVisible = true;
     }
 
     private void ShowRewardedBoost(BoostModel boost)
@@ -549,10 +549,12 @@ public class BoosterScreen : GameScreen
 
 
     /// <summary>
-    /// Runs every frame. Any state other than the three ready strings switches the toggle to a paid
-    /// spin, but a pending spinAgain is kept.
+    /// Runs every frame but not while the reels spin, so the toggle keeps the kind of the spin under
+    /// way. Any state other than the three ready strings switches the toggle to a paid spin, but a
+    /// pending spinAgain is kept.
     /// </summary>
     private void UpdateTimer() {
+		if (isSpinning) return;
 		var timeToNextSpin = TimeToNextSpin();
 
 		if (timeToNextSpin == string.Empty || timeToNextSpin == "NOW!" || timeToNextSpin == "FREE!") {

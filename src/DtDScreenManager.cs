@@ -215,7 +215,8 @@ public class DtDScreenManager {
 
 	private static IEnumerator SplashLoop() {
 		yield return new WaitForSeconds(1.0f);
-		splashScreen.animations["loop"].prep().play();
+		// Going to the profiles within that second has dropped the splash already.
+		if (splashScreen != null) splashScreen.animations["loop"].prep().play();
 	}
 
 	private static void MakeSunRays() {

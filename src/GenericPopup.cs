@@ -311,7 +311,7 @@ public class GenericPopup : GameScreen
 
     private void ReleaseTouchContext(FButton button)
     {
-        Futile.touchManager.RemoveTouchableContext();
+        FreeTouchFromPopup();
     }
 
     public GenericPopup SetHeader(string header)

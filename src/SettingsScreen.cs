@@ -68,6 +68,7 @@ public class SettingsScreen : GameScreen
             }
             else
             {
+                ++settingCount;
                 DTDAchievementManager.Launch();
             }
 

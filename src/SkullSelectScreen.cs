@@ -163,6 +163,7 @@ class SkullScrollContent : GameScreen, FMultiTouchableInterface
 
         foreach (ChallengeModel model in BaseModel<ChallengeModel>.All)
         {
+            if (!labels.ContainsKey(model.name + "XP")) continue;
             labels[model.name + "XP"].text = labels[model.name + "XP"].text.Replace("-", "+").Replace("2%", (model.xpBonus * 100.0f) + "%");
         }
 
@@ -249,10 +250,9 @@ class SkullScrollContent : GameScreen, FMultiTouchableInterface
             }
             else
             {
-                toggles[model.name].isVisible = false;
-                toggles[model.name].isEnabled = false;
-                labels[model.name + "_name"].isVisible = false;
-                labels[model.name + "_bonus"].isVisible = false;
+                // No toggle for this challenge in the layout: its labels, where there are any, are hidden.
+                if (labels.ContainsKey(model.name + "_name")) labels[model.name + "_name"].isVisible = false;
+                if (labels.ContainsKey(model.name + "_bonus")) labels[model.name + "_bonus"].isVisible = false;
                 ++id;
             }
         }

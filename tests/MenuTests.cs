@@ -251,12 +251,19 @@ namespace Tests
 
 		static void Spin(BoosterScreen slots)
 		{
+			Vector2 pixel;
+			Program.FindPixel("slot", out pixel);
 			GameDriver.Tap("slot");
 			Assert.True(slots.isSpinning);
 			for (int f = 0; slots.isSpinning; f++) {
 				Assert.True(f < 300, "the reels did not stop");
 				PlayerLoop.RunFrame();
 			}
+			// While the reward drops in, a tap on the spin toggle neither spins nor charges.
+			int gems = Player.instance.currentGems;
+			PlayerLoop.Tap(pixel);
+			Assert.False(slots.isSpinning);
+			Assert.Equal(gems, Player.instance.currentGems);
 			GameDriver.Wait(0.4f);
 		}
 
@@ -277,6 +284,7 @@ namespace Tests
 			Assert.Equal("freeSpin", slot.state);
 			Spin(slots);
 			Assert.Equal(6, Player.instance.currentGems);
+			Assert.Equal(0, Player.BonusSpins);
 			Assert.True(Now() - PlayerPrefs.GetInt(BoosterScreen.LAST_FREE_BOOST_UPDATE) < 10);
 			// Then spin again for a gem, until a common (silver) boost comes up (three of a kind gives gold).
 			Assert.Equal("spinAgain", slot.state);

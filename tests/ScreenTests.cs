@@ -78,6 +78,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AConfinedPopupGivesUpItsTouchContextOnce()
+		{
+			Start();
+			GenericPopup popup = GenericPopup.CreateGenericPopup(GenericPopup.Type.Confirm).ConfineTouchToPopup();
+			Futile.stage.AddChild(popup);
+			FButton other = new FButton("modal");
+			try {
+				Vector2 okay = popup.positions["confirm_okay"];
+				PlayerLoop.Tap(Program.StageToPixel(okay.x, okay.y));
+				// A screen's own context after the popup's: freeing the popup again leaves it.
+				Futile.touchManager.AddTouchableContext(other);
+				popup.FreeTouchFromPopup();
+				Assert.True(Futile.touchManager.IsInTouchableContext(other));
+				Assert.False(Futile.touchManager.IsInTouchableContext(popup.okayButton));
+			} finally {
+				Futile.touchManager.RemoveAllTouchableContexts();
+				popup.RemoveFromContainer();
+			}
+		}
+
+		[Fact]
 		public void ToggleGetsAButtonForEveryStateItsScreenSets()
 		{
 			Start();
