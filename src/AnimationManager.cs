@@ -6,6 +6,8 @@ using UnityEngine;
 public static class AnimationManager {
 	public static MonoBehaviour coroutineHandler;
 	static bool _playing = false;
+	// Only the coroutine of the latest play() runs: an earlier one ends at its next pass.
+	static int _run = 0;
 
 	public static HashSet<Movie> activeMovies = new HashSet<Movie>();
 	public static HashSet<Movie> addMovieQueue = new HashSet<Movie>();
@@ -33,7 +35,7 @@ public static class AnimationManager {
 	public static void play()
 	{
 		_playing = true;
-		coroutineHandler.StartCoroutine(animateMovies());
+		coroutineHandler.StartCoroutine(animateMovies(++_run));
 	}
 
 	public static AnimationSet loadAnimationSet(string animationPath, float size_multiplier = 1.0f,
@@ -45,7 +47,7 @@ public static class AnimationManager {
 		// Sets are cached by path, so a second load returns the existing set and ignores the new
 		// size_multiplier.
 		foreach (AnimationSet aset in _animationSets) {
-			if (aset.animationPath == animationPath) {
+			if (aset.animationPath == (resolution_independent ? animationPath : animationPath + Futile.resourceSuffix)) {
 				return aset;
 			}
 		}
@@ -58,6 +60,7 @@ public static class AnimationManager {
 			// the plain path will not match it.
 			set = new AnimationSet(animationPath + Futile.resourceSuffix, size_multiplier);
 		}
+		set.name = animationPath;
 		_animationSets.Add(set);
 		return set;
 	}
@@ -144,10 +147,10 @@ public static class AnimationManager {
 	}
 
 	public static double lastTick = -1;
-	static IEnumerator animateMovies() {
+	static IEnumerator animateMovies(int run) {
 		// Add and remove requests are applied here, at the top of each pass, so adding or removing
 		// a movie during advanceTime never alters the set being enumerated.
-		while (_playing) {
+		while (_playing && run == _run) {
 			// Removals are applied before additions, so a movie in both queues ends active; the
 			// queue methods keep each movie in only one of the two.
 			foreach (Movie removed in removeMovieQueue) {

@@ -36,10 +36,10 @@ public class DTDAchievement_DailyChallenge : DAAchievementWithKey
 				shouldAddKey = false;
 
 			// A gap of more than a day breaks the streak. For example, last key Monday and now
-			// Wednesday deletes the saved keys, and today is not counted.
+			// Wednesday deletes the saved keys, and today starts a new streak.
 			if(DateTime.Now.Date > lastDateTime.Date.AddDays(1))
 			{
-				shouldAddKey = false;
+				shouldAddKey = true;
 
 				RemoveKeys(keys.Count);
 				

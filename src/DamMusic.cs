@@ -177,10 +177,11 @@ public class DamMusic : MonoBehaviour {
   /// <param name="delay">Delay.</param>
   void Play(string musicName, float delay) {
     // The delayed start applies to whatever clip the source holds afterwards, including when the
-    // name was not recognised.
+    // name was not recognised, unless that clip was already playing: it keeps running.
+    AudioClip playing = this.audio.isPlaying ? this.audio.clip : null;
     Play(musicName);
 	
-    if (FSoundManager.MUSIC_ENABLED) {
+    if (FSoundManager.MUSIC_ENABLED && this.audio.clip != playing) {
       this.audio.PlayDelayed(delay);
     }
   }

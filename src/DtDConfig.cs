@@ -81,7 +81,7 @@ public class DtDConfig
             {
                 return .125f;
             }
-            return float.Parse(probability);
+            return float.Parse(probability, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
@@ -136,7 +136,7 @@ public class DtDConfig
                 return 0.5f;
             }
 
-            return float.Parse(stun);
+            return float.Parse(stun, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
@@ -150,7 +150,7 @@ public class DtDConfig
                 return 4f;
             }
 
-            return float.Parse(stun);
+            return float.Parse(stun, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 

@@ -143,7 +143,7 @@ public static class FNodeFutileEffectExtensions
                 node.SetPosition(referencePoint.GetPosition() + startPos + offset * Mathf.Abs(Mathf.Cos(elapsedTime*frequency)));
 
                 /* once the node is removed from the display tree, the effect is cleaned up */
-                if( node.container == null || node.container.container == null ) {
+                if( node.container == null || ( node.container.container == null && !( node.container is FStage ) ) ) {
                     // The check runs after positioning, so the node moves once more on the frame
                     // it is found detached.
                     effect.Cancel();

@@ -56,6 +56,8 @@ public class FPatch
 
 	public void Unload()
 	{
+		// A local patch's atlas from the last Load goes first; then the elements it replaced come back.
+		Futile.atlasManager.ActuallyUnloadAtlasOrImage(atlasPath);
 		foreach (FAtlasElement old_element in oldElements)
 		{
 			Futile.atlasManager.ReplaceElement(old_element);

@@ -26,6 +26,7 @@ public class MoviePreviewer : MonoBehaviour
 	public string[] animationSets;
 	
 	private Movie selectedMovie;
+	private FButton selectedMovieButton;
 	private UI selectedMovieUI;
 
     void Start()
@@ -150,13 +151,14 @@ public class MoviePreviewer : MonoBehaviour
 		
 		if (selectedMovie != null)
 		{
-			// This unhooks the newly pressed button, not the one from the earlier selection.
-			movieButton.SignalPress -= StartDrag;
-			movieButton.SignalRelease -= StopDrag;
+			// The earlier selection's button stops dragging its movie.
+			selectedMovieButton.SignalPress -= StartDrag;
+			selectedMovieButton.SignalRelease -= StopDrag;
 			gameObject.UI().Remove(selectedMovieUI);
 		}
 		
 		selectedMovie = movie;
+		selectedMovieButton = movieButton;
 		movieButton.SignalPress += StartDrag;
 		movieButton.SignalRelease += StopDrag;
 		

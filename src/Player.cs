@@ -521,8 +521,8 @@ public class Player
         }
         
         /// <summary>
-        /// Order matters: gems and the XP deduction use the old level before the level key is
-        /// advanced. The recursive AddXP still compares against the old level's threshold.
+        /// Order matters: gems are paid for the old level, then the level key is advanced, so the
+        /// recursive AddXP compares the surplus against the new level's threshold.
         /// </summary>
         public bool LevelUp()
         {
@@ -530,14 +530,14 @@ public class Player
             
             if (viewModel.nextLevel != null) {
                 AddGems(viewModel.gemReward);
-                // Subtracts the threshold so surplus XP carries into the next level, e.g. 120 XP
-                // with threshold 100 leaves 20.
-                AddXP(-1 * viewModel.threshold);
                 PlayerPrefs.SetInt("player_level_"+playerIdx, viewModel.nextLevel.id);
 
                 if (OnPlayerLevelUp != null) {
                     OnPlayerLevelUp(viewModel.nextLevel.id);
                 }
+                // Subtracts the threshold so surplus XP carries into the next level, e.g. 120 XP
+                // with threshold 100 leaves 20.
+                AddXP(-1 * viewModel.threshold);
                 
                 return true;
             } else {
@@ -865,7 +865,7 @@ public class Player
         public static void AddHearts(int player_id, int hearts_to_add)
         {
             var current_hearts = GetHearts(player_id);
-            SetHearts(player_id, current_hearts + hearts_to_add);
+            SetHearts(player_id, (int)Math.Min((long)current_hearts + hearts_to_add, int.MaxValue));
         }
 
         public void SetHearts(int hearts)

@@ -36,7 +36,7 @@ public class ServerInteractions
 			{
 				Debug.Log ("RESPONSE: " + response);
 				Dictionary<string, object> result = Json.Deserialize(response) as Dictionary<string, object>;
-				if (result.ContainsKey("success"))
+				if (result != null && result.ContainsKey("success"))
 				{
 					if ((bool)result["success"])
 					{

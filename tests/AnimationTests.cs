@@ -90,6 +90,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PlayAfterStopInTheSameFrameOrWhilePlayingStillAdvancesMoviesOnceAFrame()
+		{
+			Start();
+			Movie attack = AnimationManager.GetAnimation("brownBear_attack");
+			PlayerLoop.RunFrame();
+			AnimationManager.stop();
+			AnimationManager.play();
+			AnimationManager.play();
+			int frame = attack.frame;
+			// 30 frames a second: 20 game frames step it 10.
+			PlayerLoop.RunFrames(20);
+			Assert.Equal(frame + 10, attack.frame);
+			attack.stop();
+		}
+
+		[Fact]
+		public void ASetLoadedAgainWithoutResolutionIndependenceIsTheSetAlreadyLoaded()
+		{
+			Start();
+			AnimationSet ui = AnimationManager.loadAnimationSet("Animation/dtd_ui", 1f, false);
+			Assert.Same(ui, AnimationManager.loadAnimationSet("Animation/dtd_ui", 1f, false));
+		}
+
+		[Fact]
 		public void NameNoSetHoldsThrows()
 		{
 			Start();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -213,6 +214,17 @@ namespace Tests
 			Assert.Contains("achievement_kritter_killer 2 steps", shown);
 		}
 
+		[Fact]
+		public void ADailyWinAfterAMissedDayStartsANewStreakWithToday()
+		{
+			if (GameDriver.Isolated()) return;
+			// The streak's last win was two days ago: today's win clears it and is the new streak's first day.
+			GameDriver.Start(Played + Pref("Achievement_Daily_Challenger0", DateTime.Now.AddDays(-3).ToString()) + Pref("Achievement_Daily_Challenger1", DateTime.Now.AddDays(-2).ToString()));
+			VictoryScreen.OnLevelCompletedWithChallenge(true);
+			Assert.Equal(DateTime.Today, Convert.ToDateTime(PlayerPrefs.GetString("Achievement_Daily_Challenger0")).Date);
+			Assert.False(PlayerPrefs.HasKey("Achievement_Daily_Challenger1"));
+		}
+
 		// The gems the level-ups up to the player's level gave.
 		static int LevelUpGems()
 		{
@@ -387,13 +399,22 @@ namespace Tests
 		public void AConfigFileSetsTheHeartIntervalAndWithoutOneTheDefaultApplies()
 		{
 			if (GameDriver.Isolated()) return;
-			string config = TempFile("# remote config\nseconds_per_heart = 5\nemail_reward=75\n");
+			string config = TempFile("# remote config\nseconds_per_heart = 5\nemail_reward=75\nad_upsell_probability=0.25\nbadger_stun_time=2.5\n");
 			try {
 				PlayerLoop.settings["config"] = config;
 				Map(Pref("hearts_1", 3) + Pref("last_heart_time_1", Now()));
 				Assert.Equal(5, DtDConfig.SecondsPerHeart);
 				Assert.Equal(75, DtDConfig.FreeGemsFromEmail);
 				Assert.Equal(120, DtDConfig.AdCooldownSeconds);
+				// The config's decimals are read the same on a device whose region writes a decimal comma.
+				CultureInfo culture = CultureInfo.CurrentCulture;
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				try {
+					Assert.Equal(0.25f, DtDConfig.AdUpsellProbability);
+					Assert.Equal(2.5f, DtDConfig.BadgerStunTime);
+				} finally {
+					CultureInfo.CurrentCulture = culture;
+				}
 				Assert.StartsWith("0:0", Label("hearts_timer"));
 
 				PlayerLoop.settings.Remove("config");

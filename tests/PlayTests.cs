@@ -554,6 +554,12 @@ namespace Tests
 			GameDriver.Tap("victory_restart");
 			GameDriver.WaitFor("levelPreview_play");
 			Assert.Equal("forest_1", Shown<LevelPreviewScreen>().level.name);
+
+			// XP past two thresholds at once (level 2's 140, then level 3's 180) levels up twice, each level paying its gems.
+			Assert.True(Player.instance.AddXP(140 + 180 + 10));
+			Assert.Equal(4, Player.instance.currentLevel);
+			Assert.Equal(10, Player.instance.currentXP);
+			Assert.Equal(3, Player.instance.currentGems);
 		}
 
 		static LevelModel Level(string name)

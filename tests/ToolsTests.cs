@@ -91,6 +91,12 @@ namespace Tests
 			PlayerLoop.Drag(Program.StageToPixel(0, 100), Program.StageToPixel(40, 60), 10);
 			Assert.Equal(new Vector2(40, 60), new Vector2(Mathf.Round(movie.x), Mathf.Round(movie.y)));
 
+			// A second movie selected takes the drag: pressing the first one no longer moves it (its release selects it again).
+			TapGui("Add");
+			GameDriver.Tap(0, 100);
+			PlayerLoop.Drag(Program.StageToPixel(40, 60), Program.StageToPixel(48, 52), 10);
+			Assert.Equal(new Vector2(40, 60), new Vector2(Mathf.Round(movie.x), Mathf.Round(movie.y)));
+
 			// The slider (25,340, 300 wide) gives 0..1 for a time scale of 0..2.
 			TapGui(25 + 300 * 0.25f, 350);
 			Assert.Equal(0.5f, Time.timeScale, 2);
