@@ -78,10 +78,10 @@ public class GameScreenAnimation
 		foreach( var gameScreenProgress in this.screen.progress.Values ) {
 			/* hold width change from affecting pos */
 			float prevScaleX = gameScreenProgress.scaleX;
-			// Width is read at scale 1, so a bar 200 wide shifts left by 100 whatever its scaleX.
-			// This runs on every prep, so each call shifts again.
+			// Width is read at scale 1, so a bar 200 wide sits 100 left of its layout place whatever
+			// its scaleX. The place is read from the layout, so every prep puts it at the same x.
 			gameScreenProgress.scaleX = 1.0f;
-			gameScreenProgress.x -= gameScreenProgress.width/2.0f;
+			gameScreenProgress.x = gameScreenProgress.container.OtherToLocal(this.screen, this.screen.positions[gameScreenProgress.data as string]).x - gameScreenProgress.width/2.0f;
 			gameScreenProgress.scaleX = prevScaleX;
 		}
 

@@ -75,7 +75,7 @@ public class LevelPreviewScreen : GameScreen
 
 		labels["time_value"].text = BoosterScreen.TimeToNextSpin();
 
-		Player.signalDailyChallengeTick += (value) => 
+		Player.signalDailyChallengeTick += dailyChallengeTick = (value) => 
 		{
 			// Formats seconds as h:mm:ss without leading zero on the top unit. For example 3725
 			// becomes "1:02:05", 125 becomes "2:05" and 7 becomes "7". Seconds are zero-padded
@@ -89,7 +89,7 @@ public class LevelPreviewScreen : GameScreen
 		};
 
 
-		Player.signalFreeSpinTick += (text) => 
+		Player.signalFreeSpinTick += freeSpinTick = (text) => 
 		{
 			// Pulsing starts once when the text contains "NOW" and stops on the first tick without
 			// it. The isPulsing flag keeps PulseBoosterTimer from being subscribed to SignalUpdate
@@ -128,6 +128,8 @@ public class LevelPreviewScreen : GameScreen
 	private FToggleGroup modeTabs;
 	private float pulseScale;
 	private bool isPulsing = false;
+	private Player.HeartsSignal dailyChallengeTick;
+	private Player.FreeSpinSignal freeSpinTick;
 	public void onClick(FButton button)
 	{
 		string itemText = (string)button.data;
@@ -158,7 +160,7 @@ public class LevelPreviewScreen : GameScreen
 		modeTabs.ToggleToggled(toggles["mode"+mode]);
 		ModeChange(toggles["mode"+mode], false);
 
-		labels["time_value"].text = BoosterScreen.TimeToNextSpin();
+		dailyChallengeTick(Player.SecondsSinceSeedChange());
 
 		refreshTotals();
 
@@ -917,6 +919,15 @@ public class LevelPreviewScreen : GameScreen
 	{
 		Debug.Log("onShowSkulls");
 		DtDScreenManager.showSkullSelectScreen(false);
+	}
+
+	// The screen is left for good: its tick handlers and the timer's pulse stop with it.
+	public override void HandleRemovedFromStage()
+	{
+		base.HandleRemovedFromStage();
+		Player.signalDailyChallengeTick -= dailyChallengeTick;
+		Player.signalFreeSpinTick -= freeSpinTick;
+		Futile.instance.SignalUpdate -= PulseBoosterTimer;
 	}
 
 	public override void ExitAnd (AnimationCompleteDelegate handler)

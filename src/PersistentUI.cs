@@ -51,10 +51,10 @@ public class PersistentUI : MetaContainer {
 		
 		MoveToFront ();
 		
-		// Both handlers run on onDidShow. willShow hooks Refresh to every frame, and didHide
-		// unhooks it.
+		// willShow preps the intro before the owner shows and hooks Refresh to every frame;
+		// didShow plays the intro, and didHide unhooks Refresh.
 		owner.onDidShow += didShow;
-		owner.onDidShow += willShow;
+		owner.onWillShow += willShow;
 		owner.onDidHide += didHide;
 		
 		AddAnimationGuide ("intro", "persistentUI_intro", "position", "in");

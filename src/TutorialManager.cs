@@ -240,7 +240,7 @@ public class TutorialManager
         {
             // Create tutorial helper animations 
 			
-            Create(key).
+            Create(key, false).
                 ConstrainTouches(new object[] { target }).Initialize();
 
             // Set a new movie to be the animation we pass into the function.

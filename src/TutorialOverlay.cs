@@ -40,13 +40,14 @@ public class TutorialOverlay : GameScreen, FMultiTouchableInterface {
 	
 	private bool hasTouchableContext = false;
 	/// <summary>
-	/// Replaces the overlay's own touch context with the given targets. Once this has run, Dismiss
-	/// leaves the overlay registered as a multi-touch target.
+	/// Replaces the overlay's own touch context and multi-touch registration with the given
+	/// targets, so Dismiss has only the targets' context to remove.
 	/// </summary>
 	public TutorialOverlay ConstrainTouches(params object[] targets) {
 		this.constraints = targets;
 		
 		Futile.touchManager.RemoveTouchableContext();
+		Futile.touchManager.RemoveMultiTouchTarget(this);
 		hasTouchableContext = true;
 		Futile.touchManager.AddTouchableContext(targets);
 		return this;
@@ -145,10 +146,12 @@ public class TutorialOverlay : GameScreen, FMultiTouchableInterface {
 			if (noblock.Count > 0) {
 				float originalY = images["tutorial"].y;
 				
-				// The panel's y flips sign and grows by 5% each pass until it overlaps one of the
-				// target rects. For example, y = 10 goes to -10.5, then 11.03. A y near zero is
-				// first set to 1 so that the product can grow.
-				while (!IntersectsOne(images["tutorial"].localRect.CloneAndOffset(images["tutorial"].x, images["tutorial"].y), noblock)) {
+				// The panel's y flips sign and grows by 5% each pass while it overlaps one of the
+				// target rects (in stage space, so the overlay's own y counts), so it leaves them clear;
+				// the full-screen button of an overlay without targets (no arrow) does not move it.
+				// For example, y = 10 goes to -10.5, then 11.03. A y near zero is first set to 1 so
+				// that the product can grow.
+				while (preferredArrow != Direction.None && IntersectsOne(images["tutorial"].localRect.CloneAndOffset(images["tutorial"].x, images["tutorial"].y + y), noblock)) {
 					if (images["tutorial"].y < 1f && images["tutorial"].y > -1f)
 						images["tutorial"].y = 1f;
 					images["tutorial"].y *= -1.05f;

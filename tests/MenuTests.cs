@@ -187,9 +187,16 @@ namespace Tests
 			ThroughDoors("alert_okay", "levelPreview_back");
 			Assert.Equal(LevelChallengeModel.GetDailyChallenge(), Shown<LevelPreviewScreen>().dailyChallenge);
 			Assert.True(GameDriver.Shows("lvlPreview_dailyChallenge"));
+			LevelPreviewScreen preview = Shown<LevelPreviewScreen>();
 
 			// A later map shows the upsell (remote config: always).
 			ThroughDoors("levelPreview_back", "map_back");
+			// The preview left behind no longer ticks its challenge time nor pulses its free spin timer.
+			string time = preview.labels["time_value"].text;
+			float pulse = preview.labels["booster_timer"].scale;
+			GameDriver.Wait(1.2f);
+			Assert.Equal(time, preview.labels["time_value"].text);
+			Assert.Equal(pulse, preview.labels["booster_timer"].scale);
 			GameDriver.WaitFor("premium_close");
 			GameDriver.Tap("premium_close");
 			Assert.Null(Shown<Upsell>());

@@ -687,14 +687,20 @@ namespace Tests
 			GameDriver.Tap("start_play");
 			GameDriver.WaitFor("pause");
 			WaitForHint("Welcome to the dam!");
+			// Without targets (a full-screen button takes the tap) the panel stays where the layout puts it.
+			Assert.Equal(TutorialManager.CurrentPopUp.positions["tutorial"].y, TutorialManager.CurrentPopUp.images["tutorial"].y);
 			GameDriver.Tap(0, 0);
 			WaitForHint("Tap an empty slot");
-			// The panel moved down to meet slot 3; its text moved with it.
+			// The panel leaves slot 3 clear: it stays where the layout puts it, its text on it.
 			TutorialOverlay hint = TutorialManager.CurrentPopUp;
-			Assert.True(hint.images["tutorial"].y < hint.positions["tutorial"].y);
+			FSprite panel = hint.images["tutorial"];
+			Assert.True(panel.LocalToGlobal(new Vector2(0, panel.localRect.yMin)).y > LevelScreen.currentLevelScreen.dam.turrets[2].addButton.hitRect.yMax);
+			Assert.Equal(hint.positions["tutorial"].y, panel.y);
 			Assert.Equal(hint.positions["line_1"].y - hint.positions["tutorial"].y, hint.labels["line_1"].y - hint.images["tutorial"].y, 1);
 			TapSlot(3);
 			WaitForHint("Pick a turret.");
+			// Low on the screen with the whole overlay, the panel is already clear of the turret buttons.
+			Assert.Equal(hint.positions["tutorial"].y, TutorialManager.CurrentPopUp.images["tutorial"].y);
 			GameDriver.Tap("pellet");
 			WaitForHint(TutorialModel.FindByProperty("key", "buy2").line_1);
 			GameDriver.Tap("pellet");
@@ -719,8 +725,12 @@ namespace Tests
 			bool hand = false;
 			for (int i = 0; i < slot.GetChildCount(); i++) hand |= slot.GetChildAt(i) is Movie && ((Movie)slot.GetChildAt(i)).name == "tutorial_intro";
 			Assert.True(hand);
+			// Set up once, the step completes once.
+			int completed = 0;
+			TutorialManager.CurrentPopUp.OnTutorialStepCompleted += delegate { completed++; };
 			TapSlot(3);
 			Dismissed();
+			Assert.Equal(1, completed);
 			foreach (string key in new string[] { "intro", "build", "buy", "buy2", "wavestart", "nextwave", "drag" }) {
 				Assert.Equal(2, PlayerPrefs.GetInt("TUTORIAL_1" + key));
 			}

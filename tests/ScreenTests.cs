@@ -216,6 +216,20 @@ namespace Tests
 			Assert.Null(image.container);
 			Assert.Same(hud.containers["hud"], xp.container);
 			Assert.Equal(image.GetPosition(), xp.GetPosition());
+
+			// A screen's intro guide puts a bar outside the boxes it moves at the layout image's left edge, each time it shows.
+			if (!AnimationManager.isPlaying()) {
+				AnimationManager.init(host);
+			}
+			AnimationManager.loadAnimationSet("Animation/dtd_ui", 1f, false);
+			GameScreen screen = new GameScreen("transitionDoors");
+			FSprite loading = screen.AddProgressBar("loading", "transition_loading_bar", false);
+			screen.AddAnimationGuide("intro", "moreHearts_intro", "position", "in");
+			for (int i = 0; i < 2; i++) {
+				ScreenManager.showScreen(screen, ScreenSourceDirection.Instant);
+				Assert.Equal(screen.positions["transition_loading_bar"].x - loading.width / 2f, loading.x);
+				ScreenManager.hideScreen(screen, ScreenSourceDirection.Instant);
+			}
 		}
 
 		[Fact]
