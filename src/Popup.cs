@@ -1131,7 +1131,7 @@ public abstract class Popup : FContainer
 
 	/// <summary>
 	/// Drops the popupRequestEvent handlers of level screens other than the current one, which
-	/// each LevelScreen adds when it is built and none takes off.
+	/// each LevelScreen adds when it is built and takes off only when it leaves the stage.
 	/// </summary>
 	public void PurgeDelegates(){
 		if(popupRequestEvent == null) { return; }
