@@ -133,7 +133,7 @@ public abstract class Boss : Character {
 		}
 		
 		public override void TakeDamage(Bullet b) {
-			collider.x = x;
+			collider.x = x - avatarImageSize.x/2;
 			collider.y = y - avatarImageSize.y/2;
 			
 			if (b.CheckCollision(this)) {
@@ -228,9 +228,7 @@ public abstract class Boss : Character {
 					state = STATE_IDLE;
 					idleState = 0;
 				}
-			}
-			
-			if (state == STATE_IDLE && frame_label == "movie.last_frame") {
+			}else if (state == STATE_IDLE && frame_label == "movie.last_frame") {
 				// Two idle loops pass between attacks.
 				if (idleState >= 1) {
 					state = STATE_ATTACKING;
@@ -407,6 +405,13 @@ public abstract class Boss : Character {
 		}
 		
 		public override void Update(float dt) {
+			if (burnAmount > 0) {
+				burnAmount -= burnFrame;
+				health.Damage(burnFrame);
+			}else {
+				burnFrame = 0;
+			}
+			
 			// lastFrame makes each keyed frame fire once, even when Update runs several times
 			// while the animation stays on that frame.
 			if (state == STATE_CHARGING && lastFrame != 30 && animation.frame == 30) {
@@ -617,6 +622,13 @@ public abstract class Boss : Character {
 		}
 		
 		public override void Update(float dt) {
+			if (burnAmount > 0) {
+				burnAmount -= burnFrame;
+				health.Damage(burnFrame);
+			}else {
+				burnFrame = 0;
+			}
+			
 			if (state == STATE_FIRING && lastFrame != 15 && animation.frame == 15) {
 				FSoundManager.PlaySound("eagle_intro_flap_attack2");
 				targetMovie = AnimationManager.GetAnimationFromPool(TARGETING_ANIM);

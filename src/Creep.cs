@@ -57,7 +57,7 @@ public class Creep : Character {
 	/// <summary>
 	/// Health is scaled by the thickskin challenge modifier, e.g. a modifier of 0.5 gives a 100
 	/// health model 150 health. With healthIsVisible false no health bar or container exists, and
-	/// CleanUp, Damage and ResolveBullet then cannot use them.
+	/// Damage and ResolveBullet then cannot use them.
 	/// </summary>
 	public Creep(int id, float x, float y, bool healthIsVisible = true) {
 		model = BaseModel<CreepModel>.Find(id);
@@ -172,17 +172,21 @@ public class Creep : Character {
 	}
 
 	/// <summary>
-	/// Expects the health bar and its effect to exist: a creep made with hidden health, or one
-	/// whose state never changed after construction, leaves them null here.
+	/// A creep made with hidden health has no health bar, and one without an Anchor layer has no
+	/// health effect; CleanUp skips what is missing.
 	/// </summary>
 	public override void CleanUp() {
 		base.CleanUp();
-		healthContainer.RemoveFromContainer();
-		creepHealth.RemoveFromContainer();
+		if (creepHealth != null) {
+			healthContainer.RemoveFromContainer();
+			creepHealth.RemoveFromContainer();
+		}
 		if (armorHealth != null) {
 			armorHealth.RemoveFromContainer();
 		}
-		creepHealthEffect.Cancel();
+		if (creepHealthEffect != null) {
+			creepHealthEffect.Cancel();
+		}
 	}
 
 	void showDebugSprites() {

@@ -108,8 +108,7 @@ public class CreepModel : BaseModel<CreepModel>
 		string[] sounds = attackSound.Split('|');
 		if(sounds.Length == 0) return;
 		
-		// Random.value can return 1.0, which would give index Length.
-		string sound = sounds[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * sounds.Length)];
+		string sound = sounds[UnityEngine.Random.Range(0, sounds.Length)];
 		FSoundManager.PlaySound(sound, 0.5f);
 	}
 
@@ -120,7 +119,7 @@ public class CreepModel : BaseModel<CreepModel>
 		string[] sounds = hitSound.Split('|');
 		if(sounds.Length == 0) return;
 		
-		string sound = sounds[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * sounds.Length)];
+		string sound = sounds[UnityEngine.Random.Range(0, sounds.Length)];
 		FSoundManager.PlaySound(sound, 0.5f);
 	}
 
@@ -131,7 +130,7 @@ public class CreepModel : BaseModel<CreepModel>
 		string[] sounds = deathSound.Split('|');
 		if(sounds.Length == 0) return;
 		
-		string sound = sounds[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * sounds.Length)];
+		string sound = sounds[UnityEngine.Random.Range(0, sounds.Length)];
 		FSoundManager.PlaySound(sound, 0.5f);
 	}
 	
@@ -150,7 +149,7 @@ public class CreepModel : BaseModel<CreepModel>
 			UnityEngine.Debug.Log("GUN " + name + " HAS NO PROJECTILES");
 			return new FContainer();
 		}
-		string animationName = names[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * names.Length)];
+		string animationName = names[UnityEngine.Random.Range(0, names.Length)];
 		Movie movie = AnimationManager.GetAnimationFromPool(animationName);
 		
 		if(movie == null)
@@ -173,7 +172,7 @@ public class CreepModel : BaseModel<CreepModel>
 		// A lone pair of quote characters means the creep has no impact animation.
 		if(names.Length == 1 && names[0] == "\"\"") return new FContainer();
 		
-		Movie movie = AnimationManager.GetAnimationFromPool(names[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * names.Length)]);
+		Movie movie = AnimationManager.GetAnimationFromPool(names[UnityEngine.Random.Range(0, names.Length)]);
 		
 		movie.play(true);
 		return movie;

@@ -31,11 +31,12 @@ public class EnemyCloud : SpriteBullet {
 		isVisible = false;
 		
 		// Damage goes up in a straight line with time, and this gives only the part not yet dealt,
-		// capped at what is left. The int cast drops fractions, so a frame can deal 0.
+		// capped at what is left. The int cast drops fractions, so a frame can deal 0 and only the
+		// whole part of the damage is dealt.
 		currDamage = (int)Mathf.Min(((Time.time - birthday)/(blastTime / 1000f) * damage - damageDealt), damage - damageDealt);
 		damageDealt += currDamage;
 		
-		if (damageDealt >= damage)
+		if (damageDealt >= (int)damage)
 		{
 			alive = false;
 		}

@@ -122,7 +122,7 @@ public class GunModel : BaseModel<GunModel>
     	string[] sounds = projectileFireSounds.Split('|');
     	if(sounds.Length == 0) return;
     	
-    	string sound = sounds[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * sounds.Length)];
+    	string sound = sounds[UnityEngine.Random.Range(0, sounds.Length)];
     	FSoundManager.PlaySound(sound, 0.5f);
     }
     
@@ -132,7 +132,7 @@ public class GunModel : BaseModel<GunModel>
     	string[] sounds = projectileHitSounds.Split('|');
     	if(sounds.Length == 0) return;
     	
-    	string sound = sounds[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * sounds.Length)];
+    	string sound = sounds[UnityEngine.Random.Range(0, sounds.Length)];
     	FSoundManager.PlaySound(sound, 0.5f);
     }
     
@@ -140,7 +140,7 @@ public class GunModel : BaseModel<GunModel>
     {
     	string[] names = projectileNames.Split('|');
     	if(names.Length == 0 || projectileNames == string.Empty || projectileNames == "\"\"") return new FContainer();
-    	string animationName = names[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * names.Length)];
+    	string animationName = names[UnityEngine.Random.Range(0, names.Length)];
     	Movie movie = AnimationManager.GetAnimation(animationName);
     	
     	if(movie == null)
@@ -162,7 +162,7 @@ public class GunModel : BaseModel<GunModel>
 		if(names.Length == 0) return new FContainer();
 		if(names.Length == 1 && names[0] == "\"\"") return new FContainer();
 		
-		Movie movie = AnimationManager.GetAnimationFromPool(names[UnityEngine.Mathf.FloorToInt(UnityEngine.Random.value * names.Length)]);
+		Movie movie = AnimationManager.GetAnimationFromPool(names[UnityEngine.Random.Range(0, names.Length)]);
 		
 		// Cannons below level 3 get a larger impact than level 3; the lightning scale applies only
 		// with the "_ipad" resource suffix.

@@ -14,10 +14,11 @@ public abstract class MovieBullet : Bullet
 	}
 
 	/// <summary>
-	/// The earlier movie is not removed here, and this returns the bullet for chaining.
+	/// The earlier movie is removed here, and this returns the bullet for chaining.
 	/// </summary>
 	public virtual Bullet SetAnimation (Movie movie)
 	{
+		this.movie.RemoveFromContainer ();
 		this.movie = movie;
 		AddChild (movie);
 		return this;

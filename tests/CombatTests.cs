@@ -181,6 +181,8 @@ namespace Tests
 			Assert.True(bear.y < y);
 			Assert.Equal(new float[] { -55, 55, 0, -55, 0, 55 }, shots.Enemy().ConvertAll(b => b.GetCollider().center.x));
 			Assert.True(bear.health.GetHealth() < bear.maxHealth);
+			// Its hit box is centred on it.
+			Assert.Equal(bear.x, bear.GetColliderForX(0).center.x);
 			FContainer bar = ls.interfaceScreen.containers["boss_health"];
 			for (int i = 0; i < bar.GetChildCount(); i++) if (bar.GetChildAt(i) is FWipeSprite) Assert.Equal(bear.health.GetHealth() / bear.maxHealth, ((FWipeSprite)bar.GetChildAt(i)).wipeLeftAmount, 3);
 
@@ -395,6 +397,41 @@ namespace Tests
 			List<Bullet> clouds = bites.FindAll(b => b is EnemyCloud);
 			Assert.Equal(new float[] { -110, -55 }, clouds.ConvertAll(b => b.x).GetRange(0, 2));
 			Assert.True(clouds.TrueForAll(b => b.damage == skunk.model.GetDamage()));
+			// A cloud of a damage with a fraction ends too.
+			EnemyCloud cloud = new EnemyCloud(0, 6.5f, 0);
+			ls.AddBullet(cloud);
+			Run(1);
+			Assert.False(cloud.IsAlive());
+			// A creep shown with its health hidden (as the wave panel shows them) cleans up.
+			new Creep(13, 0, 0, false).CleanUp();
+		}
+
+		[Fact]
+		public void AFlamesNapalmBurnsTheBuffaloAndTheEagleOnAfterItsStream()
+		{
+			GameDriver.Fresh(BossBurnsOn, "plains_10");
+			GameDriver.Fresh(BossBurnsOn, "mountain_10");
+		}
+
+		// A flame gun with napalm and range at their top levels (to reach the eagle) before the boss: the boss's health
+		// falls while no stream is out.
+		static string BossBurnsOn(string level)
+		{
+			LevelScreen ls = Play(level, "i\t1_flamer_napalm\t5\ni\t1_flamer_range\t5\n");
+			Build(ls, 2, "flame_3");
+			while (!ls.wave.IsFinished()) ls.wave.waveMaker.NextWave();
+			Run(5, () => ls.boss != null);
+			bool stream = true, burntOn = false;
+			float last = ls.boss.health.GetHealth();
+			Run(15, delegate {
+				bool now = ls.bullets.Exists(b => b is FlameStream && b.IsAlive());
+				burntOn |= !now && !stream && ls.boss.health.GetHealth() < last;
+				stream = now;
+				last = ls.boss.health.GetHealth();
+				return burntOn;
+			});
+			Assert.True(burntOn, level);
+			return null;
 		}
 
 		[Fact]
