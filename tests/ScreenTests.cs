@@ -38,6 +38,15 @@ namespace Tests
 			ScreenManager.init(host, "modal");
 		}
 
+		// The screens' guide movies: the animation runtime playing, with the UI set loaded.
+		static void PlayGuides()
+		{
+			if (!AnimationManager.isPlaying()) {
+				AnimationManager.init(host);
+			}
+			AnimationManager.loadAnimationSet("Animation/dtd_ui", 1f, false);
+		}
+
 		static List<string> Record(GameScreen screen, string name)
 		{
 			List<string> log = new List<string>();
@@ -184,10 +193,7 @@ namespace Tests
 		public void ExitAndCallsBackOnceTheExitGuideHasPlayed()
 		{
 			Start();
-			if (!AnimationManager.isPlaying()) {
-				AnimationManager.init(host);
-			}
-			AnimationManager.loadAnimationSet("Animation/dtd_ui", 1f, false);
+			PlayGuides();
 			// As HeartPopup does: its exit guide moves the layout's "main" box, then the popup hides itself.
 			GameScreen popup = new GameScreen("moreHearts");
 			popup.AddAnimationGuide("exit", "moreHearts_intro", "position", "out");
@@ -239,10 +245,7 @@ namespace Tests
 			Assert.Equal(image.GetPosition(), xp.GetPosition());
 
 			// A screen's intro guide puts a bar outside the boxes it moves at the layout image's left edge, each time it shows.
-			if (!AnimationManager.isPlaying()) {
-				AnimationManager.init(host);
-			}
-			AnimationManager.loadAnimationSet("Animation/dtd_ui", 1f, false);
+			PlayGuides();
 			GameScreen screen = new GameScreen("transitionDoors");
 			FSprite loading = screen.AddProgressBar("loading", "transition_loading_bar", false);
 			screen.AddAnimationGuide("intro", "moreHearts_intro", "position", "in");
