@@ -145,7 +145,7 @@ public class DtDScreenManager {
 		Debug.Log("LOAD SPLASH SCREEN");
 		// Screens are cleared only after the doors have fully closed, so the swap is never
 		// visible. The splash reference is excluded, but the stage is still emptied.
-		CloseTransitionDoors( (AbstractTween) => {
+		CloseTransitionDoors( (tween) => {
 			NullifyScreens(splashScreen);
 
 			LoadSplashAtlases(delegate() {
@@ -779,7 +779,7 @@ public class DtDScreenManager {
 	/// add.
 	/// </summary>
 	public static void ClearFocusModal() {
-		foreach(FNode childish in focusModals) childish.RemoveFromContainer();
+		foreach(FNode mask in focusModals) mask.RemoveFromContainer();
 		focusModals.Clear();
 		Futile.touchManager.ClearTouchConstraints();
 	}
@@ -944,7 +944,7 @@ public class DtDScreenManager {
 	/// </summary>
 	private static void NullifyScreens(params object[] exclusions) {
 		HashSet<object> exclusion = new HashSet<object>();
-		foreach (object DuckCorn in exclusions) exclusion.Add(DuckCorn);
+		foreach (object excluded in exclusions) exclusion.Add(excluded);
 
 		if (!exclusion.Contains(splashScreen)) splashScreen = null;
 		if (!exclusion.Contains(profileScreen)) profileScreen = null;

@@ -265,8 +265,8 @@ public class UpgradeScreen : GameScreen {
 		toggles["tree7"].state = tab == 6 ? "on" : "off";
 		
 		// Toggles cached in buttonCache are detached before the tab is rebuilt.
-		foreach (FStateButton stupidbutton in buttonCache.Values) {
-			stupidbutton.RemoveFromContainer();
+		foreach (FStateButton button in buttonCache.Values) {
+			button.RemoveFromContainer();
 		}
 		buttonCache.Clear();
 		
