@@ -869,7 +869,7 @@ public class DtDScreenManager {
 	public static void CloseTransitionDoors(Action<AbstractTween> onComplete) {
 		FSoundManager.PlaySound("door_close");
 		Futile.touchManager.AddTouchConstraint(transitionDoors.touchConstraint);
-		Go.to(transitionDoors, 0.5f, new TweenConfig()
+		Go.to(transitionDoors, DOOR_TIME_CLOSE, new TweenConfig()
 		      .floatProp("T", 1.0f)
 		      .setEaseType(EaseType.ExpoOut)
 		      .onComplete(delegate(AbstractTween obj) {
@@ -884,7 +884,7 @@ public class DtDScreenManager {
 	public static void CloseTransitionDoors() {
 		FSoundManager.PlaySound("door_close");
 		Futile.touchManager.AddTouchConstraint(transitionDoors.touchConstraint);
-		Go.to(transitionDoors, 0.5f, new TweenConfig()
+		Go.to(transitionDoors, DOOR_TIME_CLOSE, new TweenConfig()
 		      .floatProp("T", 1.0f)
 		      .setEaseType(EaseType.ExpoOut)
 		      .onComplete(delegate(AbstractTween obj) {
