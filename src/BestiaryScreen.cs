@@ -545,7 +545,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			// Scales stat onto 1..5 squares: 4*value/cap, floored, clamped at 0, plus 1. Health
 			// 200 gives 4*200/400 = 2, so 3 squares; 400 or more gives 5 or above, and the loops
 			// draw at most 5.
-			int health = Mathf.Max(0, (int)(4f * cm.health / 400f)) + 1;
+			int health = Mathf.Max(0, (int)(4f * cm.health / CreepModel.MAX_HEALTH)) + 1;
 			for (int i = 1; i <= 5; i++)
 			{
 				images["bestiary_health_square" + i].isVisible = true;
@@ -560,7 +560,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			}
 			
 			// Velocity 40 gives 4*40/80 = 2, so 3 squares.
-			int speed = Mathf.Max(0, (int)(4f * cm.velocity / 80f)) + 1;
+			int speed = Mathf.Max(0, (int)(4f * cm.velocity / CreepModel.MAX_SPEED)) + 1;
 			for (int i = 1; i <= 5; i++)
 			{
 				images["bestiary_speed_square" + i].isVisible = true;
@@ -575,7 +575,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			}
 			
 			// Range 1.625 gives 4*1.625/3.25 = 2, so 3 squares.
-			int range = Mathf.Max(0, (int)(4f * cm.attackRange / 3.25f)) + 1;
+			int range = Mathf.Max(0, (int)(4f * cm.attackRange / CreepModel.MAX_RANGE)) + 1;
 			for (int i = 1; i <= 5; i++)
 			{
 				images["bestiary_range_square" + i].isVisible = true;
@@ -590,7 +590,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			}
 			
 			// Damage 75 gives 4*75/150 = 2, so 3 squares.
-			int damage = Mathf.Max(0, (int)(4f * cm.DisplayDamage/ 150f)) + 1;
+			int damage = Mathf.Max(0, (int)(4f * cm.DisplayDamage/ CreepModel.MAX_DAMAGE)) + 1;
 			for (int i = 1; i <= 5; i++)
 			{
 				images["bestiary_damage_square" + i].isVisible = true;
@@ -605,7 +605,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			}
 			
 			// Resistance 15 gives 4*15/30 = 2, so 3 squares.
-			int resistance = Mathf.Max(0, (int)(4f * cm.resistance / 30f)) + 1;
+			int resistance = Mathf.Max(0, (int)(4f * cm.resistance / CreepModel.MAX_RESISTANCE)) + 1;
 			for (int i = 1; i <= 5; i++)
 			{
 				images["bestiary_resistance_square" + i].isVisible = true;
@@ -620,7 +620,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			}
 
 			// Armor 100 gives 4*100/200 = 2, so 3 squares.
-			int armor = Mathf.Max(0, (int)(4f * cm.armor / 200f)) + 1;
+			int armor = Mathf.Max(0, (int)(4f * cm.armor / CreepModel.MAX_ARMOR)) + 1;
 			for (int i = 1; i <= 5; i++)
 			{
 				images["bestiary_armor_square" + i].isVisible = true;

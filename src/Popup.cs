@@ -1000,7 +1000,7 @@ public abstract class Popup : FContainer
 			screen.labels["description_two"].text = creep.model.description2;
 			
 			//This filled in colored squares upto 5
-			int threat = Mathf.Max( 0, (int)( 4 * creep.model.health / 400 )) + 1;
+			int threat = Mathf.Max( 0, (int)( 4 * creep.model.health / CreepModel.MAX_HEALTH )) + 1;
 			for(int i=1; i<=5; ++i) {
 				if( i <= threat)
 					screen.images["health_square"+i].color = GetColorForNumber( threat );
@@ -1008,7 +1008,7 @@ public abstract class Popup : FContainer
 					screen.images["health_square"+i].isVisible = false;
 			}
 			//This filled in colored squares upto 5
-			threat = Mathf.Max( 0, (int)( 4 * creep.model.velocity / 80 )) + 1;
+			threat = Mathf.Max( 0, (int)( 4 * creep.model.velocity / CreepModel.MAX_SPEED )) + 1;
 			for(int i=1; i<=5; ++i) {
 				if( i <= threat)
 					screen.images["speed_square"+i].color = GetColorForNumber( threat );
@@ -1017,7 +1017,7 @@ public abstract class Popup : FContainer
 			}
 			//Range higher the better
 			//This filled in colored squares upto 5
-			threat = Mathf.Max( 0, (int)( 4 * creep.model.attackRange / 3.25f )) + 1;
+			threat = Mathf.Max( 0, (int)( 4 * creep.model.attackRange / CreepModel.MAX_RANGE )) + 1;
 			for(int i=1; i<=5; ++i) {
 				if( i <= threat)
 					screen.images["range_square"+i].color = GetColorForNumber( threat );
@@ -1026,7 +1026,7 @@ public abstract class Popup : FContainer
 			}
 			//Damage higher the better
 			//This filled in colored squares upto 5
-			threat = Mathf.Max( 0, (int)( 4 * creep.model.DisplayDamage  / 150 )) + 1;
+			threat = Mathf.Max( 0, (int)( 4 * creep.model.DisplayDamage  / CreepModel.MAX_DAMAGE )) + 1;
 			for(int i=1; i<=5; ++i) {
 				if( i <= threat)
 					screen.images["damage_square"+i].color = GetColorForNumber( threat );
@@ -1035,7 +1035,7 @@ public abstract class Popup : FContainer
 			}
 			
 			// Armour cap is 30. For example, armour 15 gives (int)(60/30) + 1 = 3.
-			threat = Mathf.Max( 0, (int)( 4 * creep.model.armor / 30 )) + 1;
+			threat = Mathf.Max( 0, (int)( 4 * creep.model.armor / CreepModel.MAX_RESISTANCE )) + 1;
 			for(int i=1; i<=5; ++i) {
 				if( i <= threat)
 					screen.images["resistance_square"+i].color = GetColorForNumber( threat );
@@ -1043,7 +1043,7 @@ public abstract class Popup : FContainer
 					screen.images["resistance_square"+i].isVisible = false;
 			}
 			
-			threat = Mathf.Max( 0, (int)( 4 * creep.model.armorHealth / 200 )) + 1;
+			threat = Mathf.Max( 0, (int)( 4 * creep.model.armorHealth / CreepModel.MAX_ARMOR )) + 1;
 			for(int i=1; i<=5; ++i) {
 				if( i <= threat)
 					screen.images["armor_square"+i].color = GetColorForNumber( threat );
