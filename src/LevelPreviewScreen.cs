@@ -337,7 +337,7 @@ public class LevelPreviewScreen : GameScreen
 		{
 			// Star count decides unlocks: 3 stars unlock heroic (mode2), 4 unlock master (mode3),
 			// 5 unlock custom (mode4). Only stars 1 to 3 are drawn as full or empty icons.
-			int stars = Convert.ToInt32(Player.instance.GetStars(level.name));
+			int stars = Player.instance.GetStars(level.name);
 			for(int i = 1; i<4; i++)
 			{
 				images["preview_star"+i+"_full"].isVisible = (i <= stars) ;
@@ -488,7 +488,7 @@ public class LevelPreviewScreen : GameScreen
 		images["unlock_heroic"].isVisible = false;
 
 		labels["levelNumber"].text = "LEVEL "+level.sequence;
-		int stars = Convert.ToInt32(Player.instance.GetStars(level.name));
+		int stars = Player.instance.GetStars(level.name);
 		for(int i = 1; i<4; i++)
 		{
 			images["preview_star"+i+"_full"].isVisible = (i <= stars) && !challengeIsActive;

@@ -359,37 +359,37 @@ public abstract class Popup : FContainer
 								ScreenManager.coroutineHandler.StartCoroutine(ShowTheDamPopUp2());
 							}
 							
-							GunModel petemodel = BaseModel<GunModel>.FindByProperty("name","ballistic_1")as GunModel;
+							GunModel petemodel = BaseModel<GunModel>.FindByProperty("name","ballistic_1");
 							moneyCheck = callback.CheckMoney(-petemodel.GetPrice());							
 							SetStatsEnabled(true, petemodel, "Pellet Gun", "Pew pew pew", "Doink doink doink");
 							break;
 
 						case "cannon":
-							GunModel cannonmodel = BaseModel<GunModel>.FindByProperty("name","cannon_1") as GunModel;
+							GunModel cannonmodel = BaseModel<GunModel>.FindByProperty("name","cannon_1");
 							moneyCheck = callback.CheckMoney(-cannonmodel.GetPrice());
 							SetStatsEnabled(true, cannonmodel, "Cannon", "Dooom", "Kaboom!");
 							break;
 						
 						case "flame":
-							GunModel flamerModel = BaseModel<GunModel>.FindByProperty("name","flame_1") as GunModel;
+							GunModel flamerModel = BaseModel<GunModel>.FindByProperty("name","flame_1");
 							moneyCheck = callback.CheckMoney(-flamerModel.GetPrice());
 							SetStatsEnabled(true, flamerModel, "Flamethrower", "Fshshshsh", "Fwaaaaaaaah");
 							break;
 						
 						case "crossbow":
-							GunModel crossbowGunModel = BaseModel<GunModel>.FindByProperty("name","crossbow_1") as GunModel;
+							GunModel crossbowGunModel = BaseModel<GunModel>.FindByProperty("name","crossbow_1");
 							moneyCheck = callback.CheckMoney(-crossbowGunModel.GetPrice());
 							SetStatsEnabled(true, crossbowGunModel, "Crossbow", "Twangangang", "Thunk");
 							break;
 						
 						case "shotgun":
-							GunModel shotgunModel = BaseModel<GunModel>.FindByProperty("name","shotgun_1") as GunModel;
+							GunModel shotgunModel = BaseModel<GunModel>.FindByProperty("name","shotgun_1");
 							moneyCheck = callback.CheckMoney(-shotgunModel.GetPrice());
 							SetStatsEnabled(true, shotgunModel, "Shotgun", "Shkchk", "Blam!");
 							break;
 						
 						case "laser":
-							GunModel laserModel = BaseModel<GunModel>.FindByProperty("name","lightning_1") as GunModel;
+							GunModel laserModel = BaseModel<GunModel>.FindByProperty("name","lightning_1");
 							moneyCheck = callback.CheckMoney(-laserModel.GetPrice());
 							SetStatsEnabled(true, laserModel, "Sunburn", "What a lovely day!", "Zzzzzzzzzzzz...");
 							break;

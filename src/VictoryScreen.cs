@@ -59,7 +59,7 @@ public class VictoryScreen : GameScreen
 		xpBar.scale = images["victory_xpBar"].scale;
 		images["victory_xpBar"].container.AddChildAtIndex(xpBar, images["victory_xpBar"].container.IndexOf(images["victory_xpBar"]));
 		images["victory_xpBar"].RemoveFromContainer();
-		images["victory_xpBar"] = (FSprite)xpBar;
+		images["victory_xpBar"] = xpBar;
 		
 		// Move all flourishes to the back!!
 		foreach(string key in images.Keys) 
@@ -142,7 +142,7 @@ public class VictoryScreen : GameScreen
 		List<ChallengeModel> challenges = ChallengeModel.GetActiveChallenges();
 		float bonus = 1;
 		
-		float healthPercentage = ((float) healthRemaining) / ((float) level.startingHealth);
+		float healthPercentage = healthRemaining / ((float) level.startingHealth);
 		
 		images["victory_star1_empty"].isVisible = false;
 		images["victory_star2_empty"].isVisible = false;
