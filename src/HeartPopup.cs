@@ -72,7 +72,7 @@ public class HeartPopup : GameScreen
                     {
                         case ShowResult.Finished:
                             Debug.Log("REFILL HEARTS");
-                            Player.instance.SetHearts(5);
+                            Player.instance.SetHearts(Player.MAX_HEARTS);
                             HideScreen();
                             break;
                         default:

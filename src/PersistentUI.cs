@@ -127,9 +127,9 @@ public class PersistentUI : MetaContainer {
 		}
 		
 		int hearts = Player.instance.GetHearts();
-		labels ["hearts_total"].text = hearts.ToString () + "/" + 5;
+		labels ["hearts_total"].text = hearts.ToString () + "/" + Player.MAX_HEARTS;
 		Player.signalHeartAwarded += delegate (int value) {
-			labels ["hearts_total"].text = value.ToString () + "/" + 5;
+			labels ["hearts_total"].text = value.ToString () + "/" + Player.MAX_HEARTS;
 		};
 
 		

@@ -71,7 +71,7 @@ public class VictoryScreen : GameScreen
 		images["flipX_victory_flourish1"].MoveToFront();
 		images["victory_flourish2"].MoveToFront();
 		
-		Player.instance.SetHearts(Mathf.Min(Player.instance.GetHearts() + 1 , 5));
+		Player.instance.SetHearts(Mathf.Min(Player.instance.GetHearts() + 1 , Player.MAX_HEARTS));
 		
 		// Stop current music
 		DamMusic.StopMusic();
