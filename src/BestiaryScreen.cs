@@ -383,7 +383,7 @@ public class BestiaryScreen : GameScreen, FMultiTouchableInterface
 			}
 		}
 		
-		int resistance = 2;;
+		int resistance = 2;
 		// 2 draws 3 squares.
 		resistance = Mathf.Max(0, resistance) + 1;
 		for (int i = 1; i <= 5; i++)
