@@ -149,19 +149,19 @@ public class Creep : Character {
 	public static Creep Create(int id, float x, float y) {
 		Creep result;
 		switch (id) {
-			case 19:
+			case OwlCreep.OWL_ID:
 				result = new OwlCreep(x, y);
 				break;
-			case 14:
+			case RabbitCreep.RABBIT_ID:
 				result = new RabbitCreep(x, y);
 				break;
-			case 22:
+			case PrairieDogCreep.PRAIRIE_DOG_ID:
 				result = new PrairieDogCreep(x, y);
 				break;
-			case 21:
+			case BobcatCreep.BOBCAT_ID:
 				result = new BobcatCreep(x, y);
 				break;
-			case 20:
+			case BighornCreep.BIGHORN_ID:
 				result = new BighornCreep(x, y);
 				break;
 			default:
