@@ -287,7 +287,7 @@ public abstract class Boss : Character {
 			// Reaching ATTACK_Y while walking switches to the attack state; queued bullets are
 			// only released on calls that do not make this switch.
 			if (Mathf.Abs(y - ATTACK_Y) < 1f && state == STATE_WALKING) {
-				state = 3;
+				state = STATE_ATTACKING;
 			}else {
 				foreach(Bullet b in animationQueuedBullets) {
 					bullets.Add(b);
