@@ -23,7 +23,7 @@ public class BobcatCreep : Creep {
 	/// </summary>
 	public override void handlePounce(float dt) {
 		float modifier = Mathf.Max(1, ChallengeModel.ModifierFor("superfast"));
-		float modifiedAttackRate = (20f * (float) animation.frameRate / modifier);
+		float modifiedAttackRate = (20f * animation.frameRate / modifier);
 		float percentAttacked = attackTime * 1000 / modifiedAttackRate * 2;
 		int pouncePow = 3;
 		if (percentAttacked < 1.0f) {

@@ -383,8 +383,8 @@ public abstract class Boss : Character {
 			if (b.CheckCollision(this)) {
 				// Damage is scaled by how much of the bullet overlaps the avatar rectangle at the
 				// boss's current position.
-				float damagePercent = (float)b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
-				health.Damage((int)(damagePercent * (float)b.GetDamage(armor)));
+				float damagePercent = b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
+				health.Damage((int)(damagePercent * b.GetDamage(armor)));
 				if (b.IsFreezing()) {
 					freezeTime = 0.5f * b.GetFreezeTime();
 				}
@@ -600,8 +600,8 @@ public abstract class Boss : Character {
 			collider.y = y - avatar.height/2;
 			
 			if (b.CheckCollision(this)) {
-				float damagePercent = (float)b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
-				health.Damage((int)(damagePercent * (float)b.GetDamage(armor)));
+				float damagePercent = b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
+				health.Damage((int)(damagePercent * b.GetDamage(armor)));
 				if (b.IsFreezing()) {
 					freezeTime = 0.5f * b.GetFreezeTime();
 				}

@@ -11,7 +11,7 @@ public class PineconeBullet : GunBullet
 
 	public static PineconeBullet SpawnPineconeBullet(float x, float y, float damage)
 	{
-		GunModel cannon = (GunModel)GunModel.FindByProperty ("name", "cannon_3");
+		GunModel cannon = GunModel.FindByProperty ("name", "cannon_3");
 
 		PineconeBullet bullet = new PineconeBullet (cannon);
 		bullet.SetBlastRadius (125);

@@ -110,7 +110,7 @@ public class Tread : MetaContainer
 		get
 		{
 			// Drag distance in slots, e.g. treadX 250 with slots 100 apart rounds to offset 3.
-			return (int)Mathf.RoundToInt((this.treadX / this.turretDistance));
+			return Mathf.RoundToInt((this.treadX / this.turretDistance));
 		}
 	}
 	

@@ -466,7 +466,7 @@ public class Wave : FContainer
 				
 				// Pulses the final-wave label between 1.0 and 1.2 times its base scale once per
 				// second.
-				backdrop.labels["tap_to_start"].scale = tapToStartScale * (float)(1.1f + 0.1f * Mathf.Sin(2 * Mathf.PI * Time.time));
+				backdrop.labels["tap_to_start"].scale = tapToStartScale * (1.1f + 0.1f * Mathf.Sin(2 * Mathf.PI * Time.time));
 				backdrop.labels["tap_to_start"].color = new Color(1.0f, 0.28125f, 0.28125f);
 			}
 			
