@@ -29,11 +29,11 @@ public class EnemyElectricGooBullet : EnemyBullet, DecalBullet {
 		{
 			movie.playOnce(true);
 			float kickoff = Time.time;
-			FutileEffect.Create((FutileEffect obj) => {
+			FutileEffect.Create((FutileEffect effect) => {
 				// Kept on top until the stun time passes, then removed.
 				if (Time.time - kickoff > DtDConfig.BisonStunTime) {
 					movie.RemoveFromContainer();
-					obj.Cancel();
+					effect.Cancel();
 				}
 				else {
 					movie.MoveToFront();
