@@ -5,7 +5,7 @@ public class PineconeBullet : GunBullet
 	public delegate void OnBulletDestroyedHandler(string name, int kills);
 	public static OnBulletDestroyedHandler OnBulletDestroyed;
 	
-	private PineconeBullet(GunModel gun) : base(gun)
+	private PineconeBullet(GunModel model) : base(model)
 	{
 	}
 
