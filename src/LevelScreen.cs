@@ -52,7 +52,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 	public GameScreen interfaceScreen { get { return screen; } }
 
 	public bool isDailyChallenge { get { return dailyChallengeModel != null; } }
-	private int _mode = 1; // 1 for normal
+	private int _mode = GameMode.TOWER; // 1 for normal
 
 	public int mode {
 		get { return _mode; }
@@ -758,7 +758,7 @@ public class LevelScreen : GameScreen, FMultiTouchableInterface, Popup.PopupCall
 					boss.TakeDamage (envelope);
 			} else {
 				dam.TakeDamage (envelope);
-				if ( mode == 1 && !isDailyChallenge) {
+				if ( mode == GameMode.TOWER && !isDailyChallenge) {
 					// The star thresholds are more than 80%, 40% and 0% of max health. With 100
 					// max health and 50 left, stars 1 and 2 stay visible and star 3 is hidden.
 					// These divisions work in floating point only if GetHealth returns a float
