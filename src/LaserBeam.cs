@@ -30,12 +30,12 @@ public class LaserBeam : GunBullet
 
 	public override bool CheckCollision (Boss boss)
 	{
-		float[,] d = boss.GetLaneRanges ();
+		float[,] laneRanges = boss.GetLaneRanges ();
 		// Lanes are 55 units apart and centred on zero, so x = -110 maps to index 0 and x = 110 to
 		// index 4.
 		int lane = Mathf.RoundToInt (x / 55) + 2;
 		if (lane < 5) {
-			if (d [lane, 0] < 1000) {
+			if (laneRanges [lane, 0] < 1000) {
 
 				FNode fnode = gun.model.GetImpactAnimation ();
 				fnode.x = gun.GetLaneX ();
