@@ -87,8 +87,8 @@ public abstract class Boss : Character {
 		
 		public BearBoss() {
 			// Set Scale
-			float g = Futile.resourceScale/2;
-			scale = (2*Futile.screen.height/1136) * g;
+			float halfResourceScale = Futile.resourceScale/2;
+			scale = (2*Futile.screen.height/1136) * halfResourceScale;
 			
 			if (Futile.resourceSuffix.Contains("iphone")) {
 				ATTACK_Y = -95f;
@@ -333,9 +333,9 @@ public abstract class Boss : Character {
 		
 		public BuffaloBoss() {
 			// Set Scale
-			float g = Futile.resourceScale/2;
+			float halfResourceScale = Futile.resourceScale/2;
 
-			scale = (2*Futile.screen.height/1136) * g;
+			scale = (2*Futile.screen.height/1136) * halfResourceScale;
 			
 			armor = 10;
 			maxHealth = 8000;
@@ -538,8 +538,8 @@ public abstract class Boss : Character {
 		private int lastFrame = -1;
 		
 		public EagleBoss() {
-			float g = Futile.resourceScale/2;
-			scale = (2*Futile.screen.height/1136) * g;
+			float halfResourceScale = Futile.resourceScale/2;
+			scale = (2*Futile.screen.height/1136) * halfResourceScale;
 			
 			armor = 5;
 			maxHealth = 6000;
