@@ -87,8 +87,8 @@ public abstract class Boss : Character {
 		
 		public BearBoss() {
 			// Set Scale
-			float g = Futile.resourceScale/2;
-			scale = (2*Futile.screen.height/1136) * g;
+			float halfResourceScale = Futile.resourceScale/2;
+			scale = (2*Futile.screen.height/1136) * halfResourceScale;
 			
 			if (Futile.resourceSuffix.Contains("iphone")) {
 				ATTACK_Y = -95f;
@@ -287,7 +287,7 @@ public abstract class Boss : Character {
 			// Reaching ATTACK_Y while walking switches to the attack state; queued bullets are
 			// only released on calls that do not make this switch.
 			if (Mathf.Abs(y - ATTACK_Y) < 1f && state == STATE_WALKING) {
-				state = 3;
+				state = STATE_ATTACKING;
 			}else {
 				foreach(Bullet b in animationQueuedBullets) {
 					bullets.Add(b);
@@ -333,9 +333,9 @@ public abstract class Boss : Character {
 		
 		public BuffaloBoss() {
 			// Set Scale
-			float g = Futile.resourceScale/2;
+			float halfResourceScale = Futile.resourceScale/2;
 
-			scale = (2*Futile.screen.height/1136) * g;
+			scale = (2*Futile.screen.height/1136) * halfResourceScale;
 			
 			armor = 10;
 			maxHealth = 8000;
@@ -383,8 +383,8 @@ public abstract class Boss : Character {
 			if (b.CheckCollision(this)) {
 				// Damage is scaled by how much of the bullet overlaps the avatar rectangle at the
 				// boss's current position.
-				float damagePercent = (float)b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
-				health.Damage((int)(damagePercent * (float)b.GetDamage(armor)));
+				float damagePercent = b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
+				health.Damage((int)(damagePercent * b.GetDamage(armor)));
 				if (b.IsFreezing()) {
 					freezeTime = 0.5f * b.GetFreezeTime();
 				}
@@ -538,8 +538,8 @@ public abstract class Boss : Character {
 		private int lastFrame = -1;
 		
 		public EagleBoss() {
-			float g = Futile.resourceScale/2;
-			scale = (2*Futile.screen.height/1136) * g;
+			float halfResourceScale = Futile.resourceScale/2;
+			scale = (2*Futile.screen.height/1136) * halfResourceScale;
 			
 			armor = 5;
 			maxHealth = 6000;
@@ -600,8 +600,8 @@ public abstract class Boss : Character {
 			collider.y = y - avatar.height/2;
 			
 			if (b.CheckCollision(this)) {
-				float damagePercent = (float)b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
-				health.Damage((int)(damagePercent * (float)b.GetDamage(armor)));
+				float damagePercent = b.GetCollisionScalar(avatar.CloneAndOffset( x, y ));
+				health.Damage((int)(damagePercent * b.GetDamage(armor)));
 				if (b.IsFreezing()) {
 					freezeTime = 0.5f * b.GetFreezeTime();
 				}

@@ -5,13 +5,13 @@ public class PineconeBullet : GunBullet
 	public delegate void OnBulletDestroyedHandler(string name, int kills);
 	public static OnBulletDestroyedHandler OnBulletDestroyed;
 	
-	private PineconeBullet(GunModel gun) : base(gun)
+	private PineconeBullet(GunModel model) : base(model)
 	{
 	}
 
 	public static PineconeBullet SpawnPineconeBullet(float x, float y, float damage)
 	{
-		GunModel cannon = (GunModel)GunModel.FindByProperty ("name", "cannon_3");
+		GunModel cannon = GunModel.FindByProperty ("name", "cannon_3");
 
 		PineconeBullet bullet = new PineconeBullet (cannon);
 		bullet.SetBlastRadius (125);
