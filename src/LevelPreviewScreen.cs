@@ -160,7 +160,7 @@ public class LevelPreviewScreen : GameScreen
 		modeTabs.ToggleToggled(toggles["mode"+mode]);
 		ModeChange(toggles["mode"+mode], false);
 
-		dailyChallengeTick(Player.SecondsSinceSeedChange());
+		dailyChallengeTick(Player.SecondsUntilSeedChange());
 
 		refreshTotals();
 

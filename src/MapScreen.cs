@@ -115,7 +115,7 @@ public class MapScreen : GameScreen, FMultiTouchableInterface {
 			buttons[key].clickSoundName = "button_tap";
 		}
 		images["map_upgrade_alert"].isVisible = Player.instance.HasUpgradeNotification();
-		labels["daily_time"].text = TimeText(Player.SecondsSinceSeedChange());
+		labels["daily_time"].text = TimeText(Player.SecondsUntilSeedChange());
 
 		hud = new PersistentUI(this);
 		AddChild(hud);

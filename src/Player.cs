@@ -963,7 +963,7 @@ public class Player
                 }
                 
                 if(Player.signalDailyChallengeTick != null) {
-                    Player.signalDailyChallengeTick(Player.SecondsSinceSeedChange());
+                    Player.signalDailyChallengeTick(Player.SecondsUntilSeedChange());
                 }
                 
                 if(signalFreeSpinTick != null) {
@@ -1033,9 +1033,9 @@ public class Player
         }
         
         /// <summary>
-        /// Despite the name, returns seconds until the next daily seed change.
+        /// Returns seconds until the next daily seed change.
         /// </summary>
-        public static int SecondsSinceSeedChange()
+        public static int SecondsUntilSeedChange()
         {
             return 86400 - ((int)DtDConfig.SecondsSinceServerEpoch%86400);
         }

@@ -246,7 +246,7 @@ namespace Tests
 			GameDriver.Wait(1.1f);
 			int seconds = 0;
 			foreach (string part in Label("time_value").Split(':')) seconds = seconds * 60 + int.Parse(part);
-			Assert.InRange(seconds, Player.SecondsSinceSeedChange(), Player.SecondsSinceSeedChange() + 2);
+			Assert.InRange(seconds, Player.SecondsUntilSeedChange(), Player.SecondsUntilSeedChange() + 2);
 
 			LevelScreen level = Play();
 			Assert.Equal(challenge.level, level.model.name);
@@ -286,7 +286,7 @@ namespace Tests
 			Assert.Equal((int)((utc - 18000) / 86400), Player.GetDailySeed());
 			DtDConfig.SecondsSinceServerEpoch = utc + 3600;
 			Assert.Equal((int)((utc + 3600) / 86400), Player.GetDailySeed());
-			Assert.InRange(Player.SecondsSinceSeedChange() + (utc + 3600) % 86400, 86399, 86401);
+			Assert.InRange(Player.SecondsUntilSeedChange() + (utc + 3600) % 86400, 86399, 86401);
 
 			for (int seed = 0; seed < 40; seed++) {
 				PlayerPrefs.SetInt("last_shown_challenge_seed", seed);
