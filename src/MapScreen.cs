@@ -145,7 +145,7 @@ public class MapScreen : GameScreen, FMultiTouchableInterface {
 		// GetDailyChallenge picks by the last shown seed, so today's is written first.
 		DataManager.SetInt("last_shown_challenge_seed", Player.GetDailySeed());
 		LevelChallengeModel challenge = LevelChallengeModel.GetDailyChallenge();
-		if (Player.instance.HashShownChallengeAlert()) {
+		if (Player.instance.HasShownChallengeAlert()) {
 			DtDScreenManager.LoadPreviewScreen(challenge.level, ScreenSourceDirection.WaitForDoors, challenge);
 			return;
 		}

@@ -653,7 +653,7 @@ public class Player
             return challengeAlertKey+playerIdx;
         }
 
-        public bool HashShownChallengeAlert()
+        public bool HasShownChallengeAlert()
         {
             return PlayerPrefs.GetInt(ChallengeAlertKey(), 0) != 0;
         }
