@@ -505,15 +505,15 @@ public class Player
         /// </summary>
         public bool AddXP(int how_much)
         {
-            PlayerLevelModel viewModel = PlayerLevelModel.Find(currentLevel); 
-            if (viewModel.nextLevel == null) return false;
+            PlayerLevelModel levelModel = PlayerLevelModel.Find(currentLevel); 
+            if (levelModel.nextLevel == null) return false;
             
             PlayerPrefs.SetInt("player_xp_"+playerIdx, currentXP + how_much);
             PlayerPrefs.Save();
             
             // The threshold is the XP needed to leave the current level; reaching it triggers
             // LevelUp, which deducts it and may chain further level-ups through AddXP.
-            if (currentXP >= viewModel.threshold)  {
+            if (currentXP >= levelModel.threshold)  {
                 return LevelUp();
             } else {
                 return false;
@@ -526,18 +526,18 @@ public class Player
         /// </summary>
         public bool LevelUp()
         {
-            PlayerLevelModel viewModel = PlayerLevelModel.Find(currentLevel);
+            PlayerLevelModel levelModel = PlayerLevelModel.Find(currentLevel);
             
-            if (viewModel.nextLevel != null) {
-                AddGems(viewModel.gemReward);
-                PlayerPrefs.SetInt("player_level_"+playerIdx, viewModel.nextLevel.id);
+            if (levelModel.nextLevel != null) {
+                AddGems(levelModel.gemReward);
+                PlayerPrefs.SetInt("player_level_"+playerIdx, levelModel.nextLevel.id);
 
                 if (OnPlayerLevelUp != null) {
-                    OnPlayerLevelUp(viewModel.nextLevel.id);
+                    OnPlayerLevelUp(levelModel.nextLevel.id);
                 }
                 // Subtracts the threshold so surplus XP carries into the next level, e.g. 120 XP
                 // with threshold 100 leaves 20.
-                AddXP(-1 * viewModel.threshold);
+                AddXP(-1 * levelModel.threshold);
                 
                 return true;
             } else {
