@@ -331,8 +331,7 @@ public class Player
 
             float up_value = upgradeValues[tidx,lvl];
             
-            int sidx = Array.IndexOf(upgrades, type);
-            return upgradeStrings[sidx].Replace("[pct]", Mathf.Abs(modifier*up_value).ToString("G7"));
+            return upgradeStrings[tidx].Replace("[pct]", Mathf.Abs(modifier*up_value).ToString("G7"));
         }
         
         /// <summary>
