@@ -492,9 +492,9 @@ public class Player
             PlayerPrefs.SetInt("player_xp_"+playerIdx, 0);
         }
 
-        public void SetGems(int which)
+        public void SetGems(int gems)
         {
-            PlayerPrefs.SetInt("player_gems_"+playerIdx, which);
+            PlayerPrefs.SetInt("player_gems_"+playerIdx, gems);
         }
 
 
