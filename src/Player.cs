@@ -698,45 +698,45 @@ public class Player
             return total_stars;
         }
         
-        public void SetSoundEnabled(bool b)
+        public void SetSoundEnabled(bool enabled)
         {
-            PlayerPrefs.SetInt(SOUND_ENABLED_KEY, b ? 1 : 0);
+            PlayerPrefs.SetInt(SOUND_ENABLED_KEY, enabled ? 1 : 0);
             PlayerPrefs.Save();
             
-            FSoundManager.SOUND_ENABLED = b;
+            FSoundManager.SOUND_ENABLED = enabled;
             
             if(OnSFXUpdated != null) {
-                OnSFXUpdated(b);                       
+                OnSFXUpdated(enabled);                       
             }
         }
         
-        public void SetMusicEnabled(bool b)
+        public void SetMusicEnabled(bool enabled)
         {
-            PlayerPrefs.SetInt(MUSIC_ENABLED_KEY, b ? 1 : 0);
+            PlayerPrefs.SetInt(MUSIC_ENABLED_KEY, enabled ? 1 : 0);
             PlayerPrefs.Save();
             
-            FSoundManager.MUSIC_ENABLED = b;
+            FSoundManager.MUSIC_ENABLED = enabled;
             
-            if(b && MagicNumbers.CURRENT_MUSIC_TRACK == null) {
+            if(enabled && MagicNumbers.CURRENT_MUSIC_TRACK == null) {
                 DamMusic.ResumeMusic();
-            } else if(b && MagicNumbers.CURRENT_MUSIC_TRACK != null) {
+            } else if(enabled && MagicNumbers.CURRENT_MUSIC_TRACK != null) {
                 DamMusic.PlayMusic(MagicNumbers.CURRENT_MUSIC_TRACK);
-            } else if (!b) {
+            } else if (!enabled) {
                 DamMusic.PauseMusic();
             }
             
             if(OnVolumeUpdated != null) { 
-                 OnVolumeUpdated(b);            
+                 OnVolumeUpdated(enabled);            
             }
         }
         
-        public void SetTutorialEnabled(bool b)
+        public void SetTutorialEnabled(bool enabled)
         {
-            if (PlayerPrefs.HasKey(TUTORIAL_ENABLED_KEY) && PlayerPrefs.GetInt(TUTORIAL_ENABLED_KEY) == 0 && b) {
+            if (PlayerPrefs.HasKey(TUTORIAL_ENABLED_KEY) && PlayerPrefs.GetInt(TUTORIAL_ENABLED_KEY) == 0 && enabled) {
                 TutorialManager.ResetAll(instance.GetPlayerIndex());
             }
 
-            PlayerPrefs.SetInt(TUTORIAL_ENABLED_KEY, b ? 1 : 0);
+            PlayerPrefs.SetInt(TUTORIAL_ENABLED_KEY, enabled ? 1 : 0);
             PlayerPrefs.Save();
         }
         
