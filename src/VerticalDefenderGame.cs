@@ -163,28 +163,28 @@ public class VerticalDefenderGame : MonoBehaviour
         DtDScreenManager.FirstLoadSplashScreen();
 
         //Load fullscreen sprites to go over the letterbox.
-        FSprite blackTop = new FSprite("modal");
-        blackTop.color = Color.black;
+        FSprite blackLeft = new FSprite("modal");
+        blackLeft.color = Color.black;
 
-        FSprite blackBottom = new FSprite("modal");
-        blackBottom.color = Color.black;
+        FSprite blackRight = new FSprite("modal");
+        blackRight.color = Color.black;
 
-        blackTop.scaleY = 100;
-        blackBottom.scaleY = 100;
+        blackLeft.scaleY = 100;
+        blackRight.scaleY = 100;
 
-        blackTop.scaleX = 6f;
-        blackBottom.scaleX = 6f;
+        blackLeft.scaleX = 6f;
+        blackRight.scaleX = 6f;
 
-        // blackTop covers everything to the left of the visible width and blackBottom everything
+        // blackLeft covers everything to the left of the visible width and blackRight everything
         // to the right. Each "modal" sprite is stretched 6x wide and 100x tall.
-        blackTop.anchorX = 1;
-        blackBottom.anchorX = 0;
+        blackLeft.anchorX = 1;
+        blackRight.anchorX = 0;
 
         // Visible width in points. For example, height 1024 at aspect 0.75 gives 768, so the bars'
         // inner edges sit at -384 and 384.
         float width = (Futile.screen.height * Futile.screen.aspect);
-        blackTop.x = -width/2;
-        blackBottom.x = width/2;
+        blackLeft.x = -width/2;
+        blackRight.x = width/2;
 
         // The doors go in before the bars, so the bars draw over them. Touch is disabled so this
         // overlay never takes input.
@@ -192,8 +192,8 @@ public class VerticalDefenderGame : MonoBehaviour
 
         DtDScreenManager.TransitionDoors.AddDoorsToStage(blackBarStage);
 
-        blackBarStage.AddChild(blackTop);
-        blackBarStage.AddChild(blackBottom);
+        blackBarStage.AddChild(blackLeft);
+        blackBarStage.AddChild(blackRight);
 
         blackBarStage.DisableMultiTouch();
         blackBarStage.DisableSingleTouch();
