@@ -331,8 +331,7 @@ public class Player
 
             float up_value = upgradeValues[tidx,lvl];
             
-            int sidx = Array.IndexOf(upgrades, type);
-            return upgradeStrings[sidx].Replace("[pct]", Mathf.Abs(modifier*up_value).ToString("G7"));
+            return upgradeStrings[tidx].Replace("[pct]", Mathf.Abs(modifier*up_value).ToString("G7"));
         }
         
         /// <summary>
@@ -493,9 +492,9 @@ public class Player
             PlayerPrefs.SetInt("player_xp_"+playerIdx, 0);
         }
 
-        public void SetGems(int which)
+        public void SetGems(int gems)
         {
-            PlayerPrefs.SetInt("player_gems_"+playerIdx, which);
+            PlayerPrefs.SetInt("player_gems_"+playerIdx, gems);
         }
 
 
@@ -505,15 +504,15 @@ public class Player
         /// </summary>
         public bool AddXP(int how_much)
         {
-            PlayerLevelModel viewModel = PlayerLevelModel.Find(currentLevel); 
-            if (viewModel.nextLevel == null) return false;
+            PlayerLevelModel levelModel = PlayerLevelModel.Find(currentLevel); 
+            if (levelModel.nextLevel == null) return false;
             
             PlayerPrefs.SetInt("player_xp_"+playerIdx, currentXP + how_much);
             PlayerPrefs.Save();
             
             // The threshold is the XP needed to leave the current level; reaching it triggers
             // LevelUp, which deducts it and may chain further level-ups through AddXP.
-            if (currentXP >= viewModel.threshold)  {
+            if (currentXP >= levelModel.threshold)  {
                 return LevelUp();
             } else {
                 return false;
@@ -526,18 +525,18 @@ public class Player
         /// </summary>
         public bool LevelUp()
         {
-            PlayerLevelModel viewModel = PlayerLevelModel.Find(currentLevel);
+            PlayerLevelModel levelModel = PlayerLevelModel.Find(currentLevel);
             
-            if (viewModel.nextLevel != null) {
-                AddGems(viewModel.gemReward);
-                PlayerPrefs.SetInt("player_level_"+playerIdx, viewModel.nextLevel.id);
+            if (levelModel.nextLevel != null) {
+                AddGems(levelModel.gemReward);
+                PlayerPrefs.SetInt("player_level_"+playerIdx, levelModel.nextLevel.id);
 
                 if (OnPlayerLevelUp != null) {
-                    OnPlayerLevelUp(viewModel.nextLevel.id);
+                    OnPlayerLevelUp(levelModel.nextLevel.id);
                 }
                 // Subtracts the threshold so surplus XP carries into the next level, e.g. 120 XP
                 // with threshold 100 leaves 20.
-                AddXP(-1 * viewModel.threshold);
+                AddXP(-1 * levelModel.threshold);
                 
                 return true;
             } else {
@@ -653,7 +652,7 @@ public class Player
             return challengeAlertKey+playerIdx;
         }
 
-        public bool HashShownChallengeAlert()
+        public bool HasShownChallengeAlert()
         {
             return PlayerPrefs.GetInt(ChallengeAlertKey(), 0) != 0;
         }
@@ -699,45 +698,45 @@ public class Player
             return total_stars;
         }
         
-        public void SetSoundEnabled(bool b)
+        public void SetSoundEnabled(bool enabled)
         {
-            PlayerPrefs.SetInt(SOUND_ENABLED_KEY, b ? 1 : 0);
+            PlayerPrefs.SetInt(SOUND_ENABLED_KEY, enabled ? 1 : 0);
             PlayerPrefs.Save();
             
-            FSoundManager.SOUND_ENABLED = b;
+            FSoundManager.SOUND_ENABLED = enabled;
             
             if(OnSFXUpdated != null) {
-                OnSFXUpdated(b);                       
+                OnSFXUpdated(enabled);                       
             }
         }
         
-        public void SetMusicEnabled(bool b)
+        public void SetMusicEnabled(bool enabled)
         {
-            PlayerPrefs.SetInt(MUSIC_ENABLED_KEY, b ? 1 : 0);
+            PlayerPrefs.SetInt(MUSIC_ENABLED_KEY, enabled ? 1 : 0);
             PlayerPrefs.Save();
             
-            FSoundManager.MUSIC_ENABLED = b;
+            FSoundManager.MUSIC_ENABLED = enabled;
             
-            if(b && MagicNumbers.CURRENT_MUSIC_TRACK == null) {
+            if(enabled && MagicNumbers.CURRENT_MUSIC_TRACK == null) {
                 DamMusic.ResumeMusic();
-            } else if(b && MagicNumbers.CURRENT_MUSIC_TRACK != null) {
+            } else if(enabled && MagicNumbers.CURRENT_MUSIC_TRACK != null) {
                 DamMusic.PlayMusic(MagicNumbers.CURRENT_MUSIC_TRACK);
-            } else if (!b) {
+            } else if (!enabled) {
                 DamMusic.PauseMusic();
             }
             
             if(OnVolumeUpdated != null) { 
-                 OnVolumeUpdated(b);            
+                 OnVolumeUpdated(enabled);            
             }
         }
         
-        public void SetTutorialEnabled(bool b)
+        public void SetTutorialEnabled(bool enabled)
         {
-            if (PlayerPrefs.HasKey(TUTORIAL_ENABLED_KEY) && PlayerPrefs.GetInt(TUTORIAL_ENABLED_KEY) == 0 && b) {
+            if (PlayerPrefs.HasKey(TUTORIAL_ENABLED_KEY) && PlayerPrefs.GetInt(TUTORIAL_ENABLED_KEY) == 0 && enabled) {
                 TutorialManager.ResetAll(instance.GetPlayerIndex());
             }
 
-            PlayerPrefs.SetInt(TUTORIAL_ENABLED_KEY, b ? 1 : 0);
+            PlayerPrefs.SetInt(TUTORIAL_ENABLED_KEY, enabled ? 1 : 0);
             PlayerPrefs.Save();
         }
         
@@ -963,7 +962,7 @@ public class Player
                 }
                 
                 if(Player.signalDailyChallengeTick != null) {
-                    Player.signalDailyChallengeTick(Player.SecondsSinceSeedChange());
+                    Player.signalDailyChallengeTick(Player.SecondsUntilSeedChange());
                 }
                 
                 if(signalFreeSpinTick != null) {
@@ -1033,9 +1032,9 @@ public class Player
         }
         
         /// <summary>
-        /// Despite the name, returns seconds until the next daily seed change.
+        /// Returns seconds until the next daily seed change.
         /// </summary>
-        public static int SecondsSinceSeedChange()
+        public static int SecondsUntilSeedChange()
         {
             return 86400 - ((int)DtDConfig.SecondsSinceServerEpoch%86400);
         }
