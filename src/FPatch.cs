@@ -79,22 +79,22 @@ public class FPatch
 		Debug.Log ("URL IS "+full_url);
 		if (LoadFromWebHelper(file_prefix) == false)
 		{
-			PlaygroundSDK.DownloadTextFromNetwork(full_url + "atlas.txt", file_prefix + "atlas.txt", delegate(bool obj) {
-                if (obj == true)
+			PlaygroundSDK.DownloadTextFromNetwork(full_url + "atlas.txt", file_prefix + "atlas.txt", delegate(bool downloaded) {
+                if (downloaded == true)
                 {
 				    LoadFromWebHelper(file_prefix);
                 }
 			});
 			
-			PlaygroundSDK.DownloadTextFromNetwork(full_url + "metadata.txt", file_prefix + "metadata.txt", delegate(bool obj) {
-                if (obj == true)
+			PlaygroundSDK.DownloadTextFromNetwork(full_url + "metadata.txt", file_prefix + "metadata.txt", delegate(bool downloaded) {
+                if (downloaded == true)
                 {
 				    LoadFromWebHelper(file_prefix);
                 }
 			});
 			
-			PlaygroundSDK.DownloadTextureFromNetwork(full_url + "atlas.png", file_prefix + "atlas.png", delegate(bool obj) {
-				if (obj == true)
+			PlaygroundSDK.DownloadTextureFromNetwork(full_url + "atlas.png", file_prefix + "atlas.png", delegate(bool downloaded) {
+				if (downloaded == true)
 				{
 				    LoadFromWebHelper(file_prefix);
 				}
