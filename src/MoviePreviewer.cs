@@ -199,7 +199,7 @@ public class MoviePreviewer : MonoBehaviour
 			Layer layer = movie.layers[i];
 			// A layer starts toggled on unless its colour is fully clear; turning it off hides it
 			// by making it clear.
-			scroll.AddElement(new UIToggle(new Rect(0, 30 * i, 80, 30), layer.name, (bool obj) => { layer.SetColor(obj?Color.white:Color.clear); }, layer.GetColor() != Color.clear));
+			scroll.AddElement(new UIToggle(new Rect(0, 30 * i, 80, 30), layer.name, (bool isOn) => { layer.SetColor(isOn?Color.white:Color.clear); }, layer.GetColor() != Color.clear));
 		}
 		return scroll;
 	}
