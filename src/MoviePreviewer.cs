@@ -131,12 +131,12 @@ public class MoviePreviewer : MonoBehaviour
 		gameObject.UI().Add(timeSlider);
 		
 		UITabbedHeirarchy tabbedHeir = new UITabbedHeirarchy(new Rect(25, 375, 300, 110), new Func<UITabBar, string[]>[]{
-			(arg) => {
-				collectionTF.SetText(arg.GetSelectedString());
-				return AnimationManager.MoviesInLibrary(arg.GetSelectedString());
+			(tabBar) => {
+				collectionTF.SetText(tabBar.GetSelectedString());
+				return AnimationManager.MoviesInLibrary(tabBar.GetSelectedString());
 			},
-			(arg) => {
-				clipTF.SetText(arg.GetSelectedString());
+			(tabBar) => {
+				clipTF.SetText(tabBar.GetSelectedString());
 				return null;
 			}},
 			AnimationManager.LibraryNames());
