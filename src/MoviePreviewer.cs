@@ -131,12 +131,12 @@ public class MoviePreviewer : MonoBehaviour
 		gameObject.UI().Add(timeSlider);
 		
 		UITabbedHeirarchy tabbedHeir = new UITabbedHeirarchy(new Rect(25, 375, 300, 110), new Func<UITabBar, string[]>[]{
-			(arg) => {
-				collectionTF.SetText(arg.GetSelectedString());
-				return AnimationManager.MoviesInLibrary(arg.GetSelectedString());
+			(tabBar) => {
+				collectionTF.SetText(tabBar.GetSelectedString());
+				return AnimationManager.MoviesInLibrary(tabBar.GetSelectedString());
 			},
-			(arg) => {
-				clipTF.SetText(arg.GetSelectedString());
+			(tabBar) => {
+				clipTF.SetText(tabBar.GetSelectedString());
 				return null;
 			}},
 			AnimationManager.LibraryNames());
@@ -199,7 +199,7 @@ public class MoviePreviewer : MonoBehaviour
 			Layer layer = movie.layers[i];
 			// A layer starts toggled on unless its colour is fully clear; turning it off hides it
 			// by making it clear.
-			scroll.AddElement(new UIToggle(new Rect(0, 30 * i, 80, 30), layer.name, (bool obj) => { layer.SetColor(obj?Color.white:Color.clear); }, layer.GetColor() != Color.clear));
+			scroll.AddElement(new UIToggle(new Rect(0, 30 * i, 80, 30), layer.name, (bool isOn) => { layer.SetColor(isOn?Color.white:Color.clear); }, layer.GetColor() != Color.clear));
 		}
 		return scroll;
 	}
