@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Combat and bosses (issue 11 points 7 and 8): the game started as the host starts it (GameDriver), a level loaded as
+	/// Combat and bosses: the game started as the host starts it (GameDriver), a level loaded as
 	/// the game loads it, guns placed through the turret popup's callback, creeps spawned as the wave maker spawns them,
 	/// and the fight run frame by frame (unpaced: the fight runs on the game clock, not the wall clock).
 	/// </summary>

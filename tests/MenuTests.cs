@@ -9,7 +9,7 @@ using static Tests.GameDriver;
 namespace Tests
 {
 	/// <summary>
-	/// The menu screens as the host drives them (issue 10): the game started as the host starts it (GameDriver), taps
+	/// The menu screens as the host drives them: the game started as the host starts it (GameDriver), taps
 	/// on what the screen shows, and DtDScreenManager's doors around each screen change.
 	/// </summary>
 	[Collection("Game")]

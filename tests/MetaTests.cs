@@ -8,7 +8,7 @@ using static Tests.GameDriver;
 namespace Tests
 {
 	/// <summary>
-	/// Progress, rewards, purchases and the server (issue 12) as the host drives them: the game started as the host starts
+	/// Progress, rewards, purchases and the server as the host drives them: the game started as the host starts
 	/// it (GameDriver), the scene's achievements and billing, the service stand-ins with the host's options, and a
 	/// restart on the prefs the first start saved.
 	/// </summary>

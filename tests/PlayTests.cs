@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Playing a level (issue 11 points 1-6 and 9-12): the game started as the host starts it, the level opened from the
+	/// Playing a level: the game started as the host starts it, the level opened from the
 	/// map's button and its preview's play button, then taps on the dam, the turret popups, the wave panel and the pause
 	/// popup. Long stretches of play run unpaced (frames as fast as they go; game time still 1/60 s a frame).
 	/// </summary>

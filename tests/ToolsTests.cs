@@ -6,7 +6,7 @@ using static Tests.GameDriver;
 namespace Tests
 {
 	/// <summary>
-	/// The developers' tools (jobs.md 3.G, E5): the animation previewer scene as the host builds it, fed by taps and
+	/// The developers' tools: the animation previewer scene as the host builds it, fed by taps and
 	/// typing on its OnGUI panel; the colour-tuning screen, art patches and the store, reached by calling them as their
 	/// public signatures offer (nothing in the game opens them).
 	/// </summary>
