@@ -459,9 +459,9 @@ namespace Tests
 			GameDriver.WaitFor("paused_resume");
 			Assert.Equal(0f, Time.timeScale);
 			Assert.Equal("Level 1", Label("levelNumber"));
-			float spawned = Time.time;
+			float pausedAt = Time.time;
 			GameDriver.Wait(0.5f);
-			Assert.Equal(spawned, Time.time);
+			Assert.Equal(pausedAt, Time.time);
 
 			GameDriver.Tap("volume");
 			Assert.False(Player.instance.IsMusicEnabled);
