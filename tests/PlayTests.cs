@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Playing a level (issue 11 points 1-6 and 9-12): the game started as the host starts it, the level opened from the
+	/// Playing a level: the game started as the host starts it, the level opened from the
 	/// map's button and its preview's play button, then taps on the dam, the turret popups, the wave panel and the pause
 	/// popup. Long stretches of play run unpaced (frames as fast as they go; game time still 1/60 s a frame).
 	/// </summary>
@@ -459,9 +459,9 @@ namespace Tests
 			GameDriver.WaitFor("paused_resume");
 			Assert.Equal(0f, Time.timeScale);
 			Assert.Equal("Level 1", Label("levelNumber"));
-			float spawned = Time.time;
+			float pausedAt = Time.time;
 			GameDriver.Wait(0.5f);
-			Assert.Equal(spawned, Time.time);
+			Assert.Equal(pausedAt, Time.time);
 
 			GameDriver.Tap("volume");
 			Assert.False(Player.instance.IsMusicEnabled);
